@@ -1,0 +1,17 @@
+using SelraNia.Models;
+using SelraNia.Helpers;
+using SelraNia.ViewModels;
+
+namespace SelraNia.Interfaces
+{
+    /// <summary>
+    /// ConfigurationChanged can only be set, never read, through this interface.
+    /// </summary>
+    public interface IConfigVM
+    {
+        bool ConfigurationChanged { set; }
+
+        IBridgeWay BridgeWayI { get; set; }
+        
+    }
+}

@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Sends command 0x05 and expects an empty reply.
+    /// </summary>
+    public class CmdClearFaults : BaseExpectsEmptyResponse
+    {
+        public CmdClearFaults() : base()
+        {
+            _command = 0x05;
+        }
+    }
+}

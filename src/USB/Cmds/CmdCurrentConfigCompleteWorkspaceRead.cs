@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Current-config version of the shared workspace read completion.
+    /// </summary>
+    public class CmdCurrentConfigCompleteWorkspaceRead : CmdConfigCompleteWorkspaceRead
+    {
+        public CmdCurrentConfigCompleteWorkspaceRead() : base()
+        {
+            _command = 0x5D;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Sends command 0x5E and expects an empty reply.
+    /// </summary>
+    public class CmdFactoryDefaults : BaseExpectsEmptyResponse
+    {
+        public CmdFactoryDefaults(): base()
+        {
+            _command = 0x5E;
+        }
+    }
+}

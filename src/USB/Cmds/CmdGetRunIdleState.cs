@@ -1,0 +1,48 @@
+namespace SelraNia.USB.Cmds
+{
+    using System;
+
+    /// <summary>
+    /// Command 0x02 returns a 1-byte run state.
+    /// </summary>
+    public class CmdGetRunIdleState : BaseUSBCmd
+    {
+        /// <summary>
+        /// Starts as Invalid until a reply has been loaded.
+        /// </summary>
+        private byte _runIdleState = (byte)RunState.Invalid;
+
+        public CmdGetRunIdleState() : base()
+        {
+            _command = 0x02;
+            _expectedResponseLength = 1;
+        }
+
+        public byte RunIdleState
+        {
+            get { return _runIdleState; }
+            set { _runIdleState = value; }
+        }
+
+        protected override bool LoadResponse()
+        {
+            _responsePayload.Position = 0;
+
+            byte state = Convert.ToByte(_responsePayload.ReadByte());
+
+            // Only known RunState values are accepted; anything else is logged and rejected.
+            switch (state)
+            {
+                case (byte)RunState.Idle:
+                case (byte)RunState.Run:
+                case (byte)RunState.Fault:
+                case (byte)RunState.Invalid:
+                    RunIdleState = state;
+                    return true;
+                default:
+                    EventLog.Instance.Log("{0}.LoadResponse: Invalid state: State=0x{1:X}", GetType().Name, state);
+                    return false;
+            }
+        }
+    }
+}

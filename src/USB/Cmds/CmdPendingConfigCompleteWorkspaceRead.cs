@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Pending-config version of the shared workspace read completion.
+    /// </summary>
+    public class CmdPendingConfigCompleteWorkspaceRead : CmdConfigCompleteWorkspaceRead
+    {
+        public CmdPendingConfigCompleteWorkspaceRead() : base()
+        {
+            _command = 0x5A;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Sends command 0x57 after the last workspace chunk.
+    /// </summary>
+    public class CmdPendingConfigCompleteWorkspaceWrite : BaseExpectsEmptyResponse
+    {
+        public CmdPendingConfigCompleteWorkspaceWrite() : base()
+        {
+            _command = 0x57;
+        }
+    }
+}

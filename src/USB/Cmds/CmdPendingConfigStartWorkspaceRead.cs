@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Pending-config version of the workspace read start.
+    /// </summary>
+    public class CmdPendingConfigStartWorkspaceRead : CmdConfigStartWorkspaceRead
+    {
+        public CmdPendingConfigStartWorkspaceRead() : base()
+        {
+            _command = 0x58;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Current-config version of the DeviceNet config read.
+    /// </summary>
+    public class CmdReadCurrentConfigDeviceNet : CmdReadConfigDeviceNet
+    {
+        public CmdReadCurrentConfigDeviceNet() : base()
+        {
+            _command = 0x46;
+        }
+    }
+}

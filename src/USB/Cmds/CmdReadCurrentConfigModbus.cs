@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Current-config version of the Modbus config read.
+    /// </summary>
+    public class CmdReadCurrentConfigModbus : CmdReadConfigModbus
+    {
+        public CmdReadCurrentConfigModbus() : base()
+        {
+            _command = 0x41;
+        }
+    }
+}

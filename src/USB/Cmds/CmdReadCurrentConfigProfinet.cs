@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Current-config version of the Profinet config read.
+    /// </summary>
+    public class CmdReadCurrentConfigProfinet : CmdReadConfigProfinet
+    {
+        public CmdReadCurrentConfigProfinet() : base()
+        {
+            _command = 0x42;
+        }
+    }
+}

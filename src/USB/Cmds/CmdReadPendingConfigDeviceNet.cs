@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Pending-config version of the DeviceNet config read.
+    /// </summary>
+    public class CmdReadPendingConfigDeviceNet : CmdReadConfigDeviceNet
+    {
+        public CmdReadPendingConfigDeviceNet() : base()
+        {
+            _command = 0x4D;
+        }
+    }
+}

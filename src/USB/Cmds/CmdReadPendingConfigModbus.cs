@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Pending-config version of the Modbus config read.
+    /// </summary>
+    public class CmdReadPendingConfigModbus : CmdReadConfigModbus
+    {
+        public CmdReadPendingConfigModbus() : base()
+        {
+            _command = 0x48;
+        }
+    }
+}

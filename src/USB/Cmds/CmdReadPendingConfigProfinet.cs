@@ -1,0 +1,13 @@
+namespace SelraNia.USB.Cmds
+{
+    /// <summary>
+    /// Pending-config version of the Profinet config read.
+    /// </summary>
+    public class CmdReadPendingConfigProfinet : CmdReadConfigProfinet
+    {
+        public CmdReadPendingConfigProfinet() : base()
+        {
+            _command = 0x49;
+        }
+    }
+}
