@@ -1,5 +1,4 @@
 using SelraNia.Models;
-using SelraNia.Helpers;
 using SelraNia.ViewModels;
 
 namespace SelraNia.Interfaces

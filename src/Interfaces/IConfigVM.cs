@@ -1,5 +1,4 @@
 using SelraNia.Models;
-using SelraNia.Helpers;
 using SelraNia.ViewModels;
 
 namespace SelraNia.Interfaces
@@ -7,7 +6,7 @@ namespace SelraNia.Interfaces
     /// <summary>
     /// ConfigurationChanged can only be set, never read, through this interface.
     /// </summary>
-    public interface IConfigVM
+    public interface IConfigVM : IBridgeWayVM
     {
         bool ConfigurationChanged { set; }
 

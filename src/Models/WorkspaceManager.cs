@@ -334,23 +334,23 @@ namespace SelraNia.Models
 
                         switch (BwIdentity.ModelType)
                         {
-                            case Constants.EnetToJ1939ModelType:
+                            case Constants.BwModel_EnetToJ1939:
                                 CurrentStatus = BwEnetToJ1939WorkspaceVM.Instance;
                                 break;
 
-                            case Constants.MbusToJ1939ModelType:
+                            case Constants.BwModel_RtuToJ1939:
                                 CurrentStatus = BwMbusToJ1939WorkspaceVM.Instance;
                                 break;
 
-                            case Constants.EnetToDnetModelType:
+                            case Constants.BwModel_EnetToDeviceNet:
                                 CurrentStatus = BwEnetToDnetWorkspaceVM.Instance;
                                 break;
 
-                            case Constants.ProfinetToJ1939ModelType:
+                            case Constants.BwModel_ProfinetToJ1939:
                                 CurrentStatus = BwProfinetToJ1939WorkspaceVM.Instance;
                                 break;
 
-                            case Constants.BootModelType:
+                            case Constants.BwModel_BootloaderOnly:
                                 CurrentStatus = BwBootloaderOnlyWorkspaceVM.Instance;
                                 break;
 
@@ -1132,7 +1132,7 @@ namespace SelraNia.Models
                         // If the size query fails, the image size and chunk size stay 0 and the
                         // read is still attempted. The status of the read operation then decides
                         // between success and the error path.
-                        if (getWorkspaceSize.Status == BW_GenericSubpacket.ErrorCode.Success)
+                        if (getWorkspaceSize.Status == Transaction.CommunicationStatus.Completed)
                         {
                             workspaceImageSize = getWorkspaceSize.ImageSize;
                             workspaceChunkSize = getWorkspaceSize.ChunkSize;
@@ -1142,19 +1142,19 @@ namespace SelraNia.Models
                         OperationBase readConfig = null;
                         switch (bwType)
                         {
-                            case Constants.EnetToJ1939ModelType:
+                            case Constants.BwModel_EnetToJ1939:
                                 readConfig = new OpReadCurrentConfigEnetJ1939(workspaceImageSize, workspaceChunkSize);
                                 break;
 
-                            case Constants.MbusToJ1939ModelType:
+                            case Constants.BwModel_RtuToJ1939:
                                 readConfig = new OpReadCurrentConfigMbusJ1939(workspaceImageSize, workspaceChunkSize);
                                 break;
 
-                            case Constants.EnetToDnetModelType:
+                            case Constants.BwModel_EnetToDeviceNet:
                                 readConfig = new OpReadCurrentConfigEnetDnet(workspaceImageSize, workspaceChunkSize);
                                 break;
 
-                            case Constants.ProfinetToJ1939ModelType:
+                            case Constants.BwModel_ProfinetToJ1939:
                                 readConfig = new OpReadCurrentConfigProfinetJ1939(workspaceImageSize, workspaceChunkSize);
                                 break;
 
@@ -1178,7 +1178,7 @@ namespace SelraNia.Models
 
                             // A cancel from the progress view or a disconnect ends up here as a
                             // status other than Success.
-                            if (readConfig.Status != BW_GenericSubpacket.ErrorCode.Success)
+                            if (readConfig.Status != Transaction.CommunicationStatus.Completed)
                                 errorText = "Error reading the current configuration from the BridgeWay.";
 
                             else
@@ -1194,27 +1194,27 @@ namespace SelraNia.Models
 
                                 switch (bwType)
                                 {
-                                    case Constants.EnetToJ1939ModelType:
+                                    case Constants.BwModel_EnetToJ1939:
                                         serverConfig = ((OpReadCurrentConfigEnetJ1939)readConfig).ServerConfig;
                                         clientConfig = ((OpReadCurrentConfigEnetJ1939)readConfig).ClientConfig;
                                         compressedWorkspace = ((OpReadCurrentConfigEnetJ1939)readConfig).CompressedWorkspaceFile;
                                         workspace = BwEnetToJ1939WorkspaceVM.Instance;
                                         break;
 
-                                    case Constants.MbusToJ1939ModelType:
+                                    case Constants.BwModel_RtuToJ1939:
                                         serverConfig = ((OpReadCurrentConfigMbusJ1939)readConfig).ServerConfig;
                                         clientConfig = ((OpReadCurrentConfigMbusJ1939)readConfig).ClientConfig;
                                         compressedWorkspace = ((OpReadCurrentConfigMbusJ1939)readConfig).CompressedWorkspaceFile;
                                         workspace = BwMbusToJ1939WorkspaceVM.Instance;
                                         break;
 
-                                    case Constants.EnetToDnetModelType:
+                                    case Constants.BwModel_EnetToDeviceNet:
                                         serverConfig = ((OpReadCurrentConfigEnetDnet)readConfig).ServerConfig;
                                         clientConfig = ((OpReadCurrentConfigEnetDnet)readConfig).ClientConfig;
                                         compressedWorkspace = ((OpReadCurrentConfigEnetDnet)readConfig).CompressedWorkspaceFile;
                                         workspace = BwEnetToDnetWorkspaceVM.Instance;
                                         break;
-                                    case Constants.ProfinetToJ1939ModelType:
+                                    case Constants.BwModel_ProfinetToJ1939:
                                         serverConfig = ((OpReadCurrentConfigProfinetJ1939)readConfig).ServerConfig;
                                         clientConfig = ((OpReadCurrentConfigProfinetJ1939)readConfig).ClientConfig;
                                         compressedWorkspace = ((OpReadCurrentConfigProfinetJ1939)readConfig).CompressedWorkspaceFile;
@@ -1313,7 +1313,7 @@ namespace SelraNia.Models
                         ushort workspaceChunkSize = 0;
                         // On failure the size and chunk stay 0. The read's own status decides the
                         // outcome.
-                        if (getWorkspaceSize.Status == BW_GenericSubpacket.ErrorCode.Success)
+                        if (getWorkspaceSize.Status == Transaction.CommunicationStatus.Completed)
                         {
                             workspaceImageSize = getWorkspaceSize.ImageSize;
                             workspaceChunkSize = getWorkspaceSize.ChunkSize;
@@ -1323,19 +1323,19 @@ namespace SelraNia.Models
                         OperationBase readConfig = null;
                         switch (bwType)
                         {
-                            case Constants.EnetToJ1939ModelType:
+                            case Constants.BwModel_EnetToJ1939:
                                 readConfig = new OpReadPendingConfigEnetJ1939(workspaceImageSize, workspaceChunkSize);
                                 break;
 
-                            case Constants.MbusToJ1939ModelType:
+                            case Constants.BwModel_RtuToJ1939:
                                 readConfig = new OpReadPendingConfigMbusJ1939(workspaceImageSize, workspaceChunkSize);
                                 break;
 
-                            case Constants.EnetToDnetModelType:
+                            case Constants.BwModel_EnetToDeviceNet:
                                 readConfig = new OpReadPendingConfigEnetDnet(workspaceImageSize, workspaceChunkSize);
                                 break;
 
-                            case Constants.ProfinetToJ1939ModelType:
+                            case Constants.BwModel_ProfinetToJ1939:
                                 readConfig = new OpReadPendingConfigProfinetJ1939(workspaceImageSize, workspaceChunkSize);
                                 break;
 
@@ -1357,7 +1357,7 @@ namespace SelraNia.Models
                             using (Task theTask = SubmitOperation(readConfig, null, uploadProgress.CancelToken))
                                 await theTask;
 
-                            if (readConfig.Status != BW_GenericSubpacket.ErrorCode.Success)
+                            if (readConfig.Status != Transaction.CommunicationStatus.Completed)
                                 errorText = "Error reading the pending configuration from the BridgeWay.";
 
                             else
@@ -1372,27 +1372,27 @@ namespace SelraNia.Models
 
                                 switch (bwType)
                                 {
-                                    case Constants.EnetToJ1939ModelType:
+                                    case Constants.BwModel_EnetToJ1939:
                                         serverConfig = ((OpReadPendingConfigEnetJ1939)readConfig).ServerConfig;
                                         clientConfig = ((OpReadPendingConfigEnetJ1939)readConfig).ClientConfig;
                                         compressedWorkspace = ((OpReadPendingConfigEnetJ1939)readConfig).CompressedWorkspaceFile;
                                         workspace = BwEnetToJ1939WorkspaceVM.Instance;
                                         break;
 
-                                    case Constants.MbusToJ1939ModelType:
+                                    case Constants.BwModel_RtuToJ1939:
                                         serverConfig = ((OpReadPendingConfigMbusJ1939)readConfig).ServerConfig;
                                         clientConfig = ((OpReadPendingConfigMbusJ1939)readConfig).ClientConfig;
                                         compressedWorkspace = ((OpReadPendingConfigMbusJ1939)readConfig).CompressedWorkspaceFile;
                                         workspace = BwMbusToJ1939WorkspaceVM.Instance;
                                         break;
 
-                                    case Constants.EnetToDnetModelType:
+                                    case Constants.BwModel_EnetToDeviceNet:
                                         serverConfig = ((OpReadPendingConfigEnetDnet)readConfig).ServerConfig;
                                         clientConfig = ((OpReadPendingConfigEnetDnet)readConfig).ClientConfig;
                                         compressedWorkspace = ((OpReadPendingConfigEnetDnet)readConfig).CompressedWorkspaceFile;
                                         workspace = BwEnetToDnetWorkspaceVM.Instance;
                                         break;
-                                    case Constants.ProfinetToJ1939ModelType:
+                                    case Constants.BwModel_ProfinetToJ1939:
                                         serverConfig = ((OpReadPendingConfigProfinetJ1939)readConfig).ServerConfig;
                                         clientConfig = ((OpReadPendingConfigProfinetJ1939)readConfig).ClientConfig;
                                         compressedWorkspace = ((OpReadPendingConfigProfinetJ1939)readConfig).CompressedWorkspaceFile;
@@ -1649,7 +1649,7 @@ namespace SelraNia.Models
             string errorText = null;
             if (!IsConnectedToBridgeWay)
                 errorText = "No BridgeWay connected.";
-            else if (CurrentStatus.StatusVM.RunIdleState == Constants.RUN)
+            else if (CurrentStatus.StatusVM.RunIdleState == Constants.RunIdle_Run)
                 errorText = "To update firmware its firmware, the BridgeWay must not be in the running state.";
             else
             {
@@ -1724,7 +1724,7 @@ namespace SelraNia.Models
                     using (Task theTask = SubmitOperation(readErrorLogsOp))
                         await theTask;
 
-                    if (readErrorLogsOp.Status == BW_GenericSubpacket.ErrorCode.Success)
+                    if (readErrorLogsOp.Status == Transaction.CommunicationStatus.Completed)
                     {
                         EventLog.Instance.Log("BridgeWay Error Logs Read by command.");
                         string  msg= string.Empty;
@@ -1776,7 +1776,7 @@ namespace SelraNia.Models
                     using (Task theTask = SubmitOperation(rebootOp))
                         await theTask;
 
-                    if (rebootOp.Status == BW_GenericSubpacket.ErrorCode.Success)
+                    if (rebootOp.Status == Transaction.CommunicationStatus.Completed)
                     {
                         EventLog.Instance.Log("BridgeWay rebooted by command.");
                         // Because the device restarts, the disconnect is raised here. The
@@ -1831,12 +1831,12 @@ namespace SelraNia.Models
             string errorText = null;
             if (!IsConnectedToBridgeWay)
                 errorText = "No BridgeWay connected.";
-            else if (BwIdentity.ModelType != Constants.EnetToDnetModelType)
+            else if (BwIdentity.ModelType != Constants.BwModel_EnetToDeviceNet)
                 errorText = "The connected BridgeWay does not have a DeviceNet interface.";
-            else if (CurrentStatus.StatusVM.RunIdleState == Constants.RUN)
+            else if (CurrentStatus.StatusVM.RunIdleState == Constants.RunIdle_Run)
                 errorText = "To perform an Autoscan, the BridgeWay must not be in the running state.";
             else if (CurrentStatus.StatusVM.DeviceNetFaultCode !=
-                        BW_ServerStatusSubpacket.DeviceNetFaultCodeEnum.RUN_MODE)
+                        (byte)Constants.DeviceNetErrorNum.DeviceNetError_Online)
                 errorText = string.Format("The BridgeWay must be online on the DeviceNet network. The current status is \"{0}\".",
                     CurrentStatus.StatusVM.DeviceNetFaultCodeDisplay);
             else
@@ -2002,18 +2002,18 @@ namespace SelraNia.Models
             {
                 // A boot image is accepted unless the device is already running its bootloader.
                 // The model comparison below never applies to boot images.
-                return _bwIdentity.ModelType != Constants.BootModelType
+                return _bwIdentity.ModelType != Constants.BwModel_BootloaderOnly
                     ? null
-                    : string.Format("Bootloader firmware can not be updated on a {0} BridgeWay.", ModelTypeToDescription(Constants.BootModelType));
+                    : string.Format("Bootloader firmware can not be updated on a {0} BridgeWay.", ModelTypeToDescription(Constants.BwModel_BootloaderOnly));
             }
 
             // Check if our BridgeWay is a boot loader.  If so, we don't care what the firmware is.
             switch (_bwIdentity.ModelType)
             {
-                case Constants.BootModelType:
+                case Constants.BwModel_BootloaderOnly:
                 // In boot or error mode the device reports no application model, so any non-boot
                 // image is accepted.
-                case Constants.ErrorModelType:
+                case Constants.BwModel_Uninitialized:
                     return null;
 
                 default: 

@@ -119,12 +119,15 @@ namespace SelraNia.USB
                 Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
             }
 
-            // Fields not set here stay zero in the DCB passed to SetCommState, so byte size, flow
-            // control and similar settings are whatever zero means to the driver.
+            // 115200 8N1. Fields not set here stay zero (no flow control); the byte size and
+            // distinct Xon/Xoff characters are set because SetCommState rejects a DCB without them.
             DCB dcb = new DCB();
             dcb.DCBLength = Convert.ToUInt32(Marshal.SizeOf(typeof(DCB)));
             dcb.Binary = true;
             dcb.BaudRate = 115200;
+            dcb.ByteSize = 8;
+            dcb.XonChar = 0x11;
+            dcb.XoffChar = 0x13;
             dcb.Parity = DcbParity.None;
             dcb.StopBits = DcbStopBits.One;
             dcb.AbortOnError = false;

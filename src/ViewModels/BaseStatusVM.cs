@@ -6,10 +6,11 @@ using System.Timers;
 
 using SelraNia.USB;
 using SelraNia.USB.Operations;
-using SelraNia.USB.Transaction;
+using static SelraNia.USB.Transaction;
 using SelraNia.Mvvm;
 using SelraNia.Models;
-using SelraNia.Resources.Constants;
+using SelraNia.Resources;
+using static SelraNia.Resources.Constants;
 
 namespace SelraNia.ViewModels
 {
@@ -62,7 +63,7 @@ namespace SelraNia.ViewModels
         //
         // Firmware/run-idle state
         //
-        private byte _runIdleState = (byte) Constants.RunIdleState.NotDetected;
+        private byte _runIdleState = (byte) Constants.RunIdle_NotDetected;
         private ushort _bootRevision;
         private ushort _execRevision;
         private byte _bridgewayFaultCode;
@@ -282,16 +283,16 @@ namespace SelraNia.ViewModels
                 // instead of throwing.
                 switch (RunIdleState)
                 {
-                    case (byte) Constants.RunIdleState.Idle:
+                    case (byte) Constants.RunIdle_Idle:
                         return "Idle";
 
-                    case (byte) Constants.RunIdleState.Running:
+                    case (byte) Constants.RunIdle_Run:
                         return "Running";
 
-                    case (byte) Constants.RunIdleState.Faulted:
+                    case (byte) Constants.RunIdle_Faulted:
                         return "Faulted";
 
-                    case (byte) Constants.RunIdleState.NotDetected:
+                    case (byte) Constants.RunIdle_NotDetected:
                         return "Not detected";
 
                     default:

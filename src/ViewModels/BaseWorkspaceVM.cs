@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 using SelraNia.USB;
 using SelraNia.USB.Operations;
-using SelraNia.USB.Transaction;
-using SelraNia.Resources.Constants;
+using static SelraNia.USB.Transaction;
+using static SelraNia.Resources.Constants;
 using SelraNia.Interfaces;
 using SelraNia.Mvvm;
 

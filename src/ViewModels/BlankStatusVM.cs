@@ -7,8 +7,8 @@ using SelraNia.Models;
 using SelraNia.Mvvm;
 using SelraNia.USB;
 using SelraNia.USB.Operations;
-using SelraNia.USB.Transaction;
-using SelraNia.Resources.Constants;
+using static SelraNia.USB.Transaction;
+using static SelraNia.Resources.Constants;
 
 namespace SelraNia.ViewModels
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using SelraNia.USB.Operations;
-using SelraNia.Resources.Constants;
+using static SelraNia.Resources.Constants;
 
 namespace SelraNia.ViewModels
 {

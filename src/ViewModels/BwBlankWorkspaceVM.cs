@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using SelraNia.Interfaces;
 using SelraNia.Views;
-using SelraNia.Miscellaneous;
 
 namespace SelraNia.ViewModels
 {

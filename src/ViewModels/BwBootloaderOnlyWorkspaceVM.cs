@@ -2,10 +2,6 @@ using System;
 using System.Windows;
 using SelraNia.Interfaces;
 using SelraNia.Views;
-using SelraNia.Settings;
-using SelraNia.Miscellaneous;
-using SelraNia.Communications;
-using SelraNia.Communications.Common;
 
 namespace SelraNia.ViewModels
 {

@@ -11,8 +11,7 @@ using SelraNia.Mvvm;
 using SelraNia.USB.Structures;
 using SelraNia.USB.Operations;
 using SelraNia.Models;
-using SelraNia.USB.Transaction;
-using SelraNia.Utilities;
+using static SelraNia.USB.Transaction;
 
 namespace SelraNia.ViewModels
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Controls;
 using SelraNia.Models;
 using SelraNia.Resources;
-using SelraNia.Services;
 using SelraNia.USB.Operations;
 using SelraNia.USB.Structures;
 using SelraNia.Views;

@@ -4,7 +4,6 @@ using SelraNia.Interfaces;
 using SelraNia.Models;
 using SelraNia.Mvvm;
 using SelraNia.Resources;
-using SelraNia.Services;
 using SelraNia.Views;
 
 namespace SelraNia.ViewModels
@@ -35,9 +34,9 @@ namespace SelraNia.ViewModels
             _ethernetConfigVM = new EnetConfigVM(_bridgeWay.ServerInterface);
             _j1939ConfigVM = new J1939ConfigVM(_bridgeWay.ClientInterface);
             // The server type is taken once, when the screen is built. A Modbus TCP interface maps
-            // to T_ENET_SERVER and anything else maps to T_ENIP_SERVER.
+            // to ModbusTCP and anything else maps to EtherNetIP.
             _j1939ConfigVM.ServerInterfaceType = _bridgeWay.ServerInterface.IsModbusTCP ?
-                                            J1939ConfigVM.ServerType.T_ENET_SERVER : J1939ConfigVM.ServerType.T_ENIP_SERVER;
+                                            J1939ConfigVM.ServerType.ModbusTCP : J1939ConfigVM.ServerType.EtherNetIP;
 
             _configView.EnetJ1939VM = this;
             _interfacesView.EnetJ1939VM = this;

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using SelraNia.Models;
 using SelraNia.Mvvm;
-using SelraNia.Resources.Constants;
+using static SelraNia.Resources.Constants;
 using SelraNia.USB.Operations;
 using SelraNia.USB.Structures;
 using SelraNia.Views;

@@ -219,7 +219,7 @@ namespace SelraNia.Views
 		{
 			// The downgrade check runs only if the revision read completed. Otherwise the update
 			// proceeds without comparing.
-			if (_readFirmwareVersionsOp.Status == OperationStatus.Completed)
+			if (_readFirmwareVersionsOp.Status == USB.Transaction.CommunicationStatus.Completed)
 			{
 				//If the current firmware version is higher than what we're about to write, notify and allow a choice to cancel.
 				ushort fileVersion = _firmwareInfo.SoftwareVersion;
@@ -323,7 +323,7 @@ namespace SelraNia.Views
 				IsCancelButtonEnabled = false;
 				// Posted lambdas run later on the UI thread, so Status is read there after the
 				// operation has ended.
-				if (_downloadFirmwareOp.Status == OperationStatus.Completed)
+				if (_downloadFirmwareOp.Status == USB.Transaction.CommunicationStatus.Completed)
 				{
 					ProgressText = "Download was successful. BridgeWay is automatically rebooting.";
 					//Don't allow future operations to proceed...
@@ -340,7 +340,7 @@ namespace SelraNia.Views
 
 			// On success the device reboots, so the connection is reported closed. This runs on
 			// the background thread right after posting the UI update.
-			if (_downloadFirmwareOp.Status == OperationStatus.Completed)
+			if (_downloadFirmwareOp.Status == USB.Transaction.CommunicationStatus.Completed)
 			{
 				WorkspaceManager.Instance.OnBridgeWayDisconnected(this, new BridgeWayConnectionEventArgs());
 			}
@@ -363,7 +363,7 @@ namespace SelraNia.Views
 			// Shown if the read fails. _canUpdateFirmware is then never set, so Update stays
 			// disabled.
 			string version = "Unknown";
-			if (_readFirmwareVersionsOp.Status == OperationStatus.Completed)
+			if (_readFirmwareVersionsOp.Status == USB.Transaction.CommunicationStatus.Completed)
 			{
 				if (IsExecUpdate)
 				{

@@ -29,6 +29,13 @@ namespace SelraNia.Views
         #region Constructors
 
         /// <summary>
+        /// Adds a new point: no original point.
+        /// </summary>
+        public J1939ConfigAddEditDMxView(Func<J1939IOPoint, J1939IOPoint, bool> overlapOrOutOfBoundsFunc, J1939IOPoint newPoint) : this(overlapOrOutOfBoundsFunc, newPoint, null)
+        {
+        }
+
+        /// <summary>
         /// Constructor with an original point is for editing an existing point.
         /// </summary>
         /// <param name="overlapOrOutOfBoundsFunc"></param>

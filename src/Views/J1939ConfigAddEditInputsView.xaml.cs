@@ -24,6 +24,13 @@ namespace SelraNia.Views
         private J1939IOPoint _originalPoint;
 
         /// <summary>
+        /// Adds a new point: no original point.
+        /// </summary>
+        public J1939ConfigAddEditInputsView(J1939IOPoint newPoint) : this(newPoint, null)
+        {
+        }
+
+        /// <summary>
         /// Fields are set before InitializeComponent because the window is its own DataContext.
         /// Bindings to Point read _newPoint while the XAML loads, and no change notice is raised
         /// for it. _originalPoint is null when adding a point and holds the edited point otherwise.

@@ -166,7 +166,7 @@ namespace SelraNia.Views
             {
                 IsPerforming = false;
 
-                if (_operation.Status == Enums.OperationStatus.Success)
+                if (_operation.Status == USB.Transaction.CommunicationStatus.Completed)
                 {
                     ProgressText = SuccessText;
                 }

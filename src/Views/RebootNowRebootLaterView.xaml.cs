@@ -10,8 +10,6 @@ using System.Threading;
 using SelraNia.Mvvm;
 using SelraNia.Models;
 using SelraNia.USB;
-using SelraNia.Themes.DialogBox;
-using SelraNia.GlobalClasses;
 using SelraNia.USB.Operations;
 
 namespace SelraNia.Views
@@ -73,7 +71,7 @@ namespace SelraNia.Views
         string _failText = "The operation failed.";
         string _buttonLabel = "Perform";
 
-        RebootNowOrLaterChoice _choice = RebootNowOrLaterChoice.None;
+        RebootNowOrLaterChoice _choice = RebootNowOrLaterChoice.Cancel;
 
         OperationBase _operation = null;
 
@@ -244,7 +242,7 @@ namespace SelraNia.Views
             }
         }
         /// <summary>
-        /// Stays None when the dialog is closed by CloseCommand or the window's close box. Only the
+        /// Stays Cancel when the dialog is closed by CloseCommand or the window's close box. Only the
         /// two reboot commands set it.
         /// </summary>
         public RebootNowOrLaterChoice UserChoice
@@ -344,7 +342,7 @@ namespace SelraNia.Views
                 IsPerforming = false;
                 // Any status other than COMPLETED is treated as failure and re-enables Perform for
                 // another attempt.
-                if (_operation.Status == OperationBase.COMPLETED)
+                if (_operation.Status == Transaction.CommunicationStatus.Completed)
                 {
                     ProgressText = SuccessText;
                     IsPerformButtonEnabled = false;

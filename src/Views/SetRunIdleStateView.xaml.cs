@@ -9,8 +9,6 @@ using System.Threading;
 using SelraNia.Mvvm;
 using SelraNia.Models;
 using SelraNia.USB;
-using SelraNia.Themes.DialogBox;
-using SelraNia.GlobalClasses;
 using SelraNia.USB.Operations;
 
 namespace SelraNia.Views
@@ -294,7 +292,7 @@ namespace SelraNia.Views
                 {
                     IsPerforming = false;
 
-                    if (_setRunIdleStateOp.Status == OperationBase.COMPLETED)
+                    if (_setRunIdleStateOp.Status == Transaction.CommunicationStatus.Completed)
                     {
                         // On success, the displayed state is taken from the operation's reported
                         // RunIdleState rather than copied from RequestedState.
@@ -347,7 +345,7 @@ namespace SelraNia.Views
                     await theTask;
                 }
 
-                if (_getRunIdleStateOp.Status == OperationBase.COMPLETED)
+                if (_getRunIdleStateOp.Status == Transaction.CommunicationStatus.Completed)
                 {
                     _syncContext.Post(o =>
                     {

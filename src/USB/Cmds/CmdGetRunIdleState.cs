@@ -10,7 +10,7 @@ namespace SelraNia.USB.Cmds
         /// <summary>
         /// Starts as Invalid until a reply has been loaded.
         /// </summary>
-        private byte _runIdleState = (byte)RunState.Invalid;
+        private byte _runIdleState = Resources.Constants.RunIdle_NotDetected;
 
         public CmdGetRunIdleState() : base()
         {
@@ -33,10 +33,10 @@ namespace SelraNia.USB.Cmds
             // Only known RunState values are accepted; anything else is logged and rejected.
             switch (state)
             {
-                case (byte)RunState.Idle:
-                case (byte)RunState.Run:
-                case (byte)RunState.Fault:
-                case (byte)RunState.Invalid:
+                case Resources.Constants.RunIdle_Idle:
+                case Resources.Constants.RunIdle_Run:
+                case Resources.Constants.RunIdle_Faulted:
+                case Resources.Constants.RunIdle_NotDetected:
                     RunIdleState = state;
                     return true;
                 default:

@@ -77,17 +77,17 @@ namespace SelraNia.USB.Cmds
             {
                 switch (_identity.ModelType)
                 {
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_DEVICENET:
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_DEVICENET_QC:
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_J1939:
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_J1939_QC:
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_ETHERNETIP:
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_ETHERNETIP_QC:
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_MODBUS:
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_MODBUS_QC:
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_CC_LINK_SLAVE:
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_CC_LINK_SLAVE_QC:
-                    case (ushort)BW_Identity.ModelTypes.ANYBUS_XGATEWAY_PROFINET:
+                    case Resources.Constants.BwModel_EnetToJ1939:
+                    case Resources.Constants.BwModel_ProfinetToJ1939:
+                    case Resources.Constants.BwModel_RtuToJ1939:
+                    case Resources.Constants.BwModel_CCEnetToJ1939:
+                    case Resources.Constants.BwModel_CCProfinetToJ1939:
+                    case Resources.Constants.BwModel_EnetToDeviceNet:
+                    case Resources.Constants.BwModel_ProfinetToDeviceNet:
+                    case Resources.Constants.BwModel_RtuToDeviceNet:
+                    case Resources.Constants.BwModel_CCEnetToDeviceNet:
+                    case Resources.Constants.BwModel_CCProfinetToDeviceNet:
+                    case Resources.Constants.BwModel_BootloaderOnly:
                         return true;
                     default:
                         EventLog.Instance.Log(

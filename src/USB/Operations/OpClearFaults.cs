@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using SelraNia.USB.Cmds;
-using SelraNia.USB.Transactions;
 
 namespace SelraNia.USB.Operations
 {

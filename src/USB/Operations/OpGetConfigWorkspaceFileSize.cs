@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using SelraNia.USB.Cmds;
-using SelraNia.USB.Transactions;
 
 namespace SelraNia.USB.Operations
 {

@@ -5,7 +5,6 @@ using System.Threading;
 
 using SelraNia.Models;
 using SelraNia.USB.Cmds;
-using SelraNia.USB.Transactions;
 
 namespace SelraNia.USB.Operations
 {
