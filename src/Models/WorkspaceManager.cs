@@ -1041,7 +1041,7 @@ namespace SelraNia.Models
                     if (workspace == null)
                         throw new FileFormatException(
                             string.Format("Unsupported BridgeWay configuration format. Client type = {0}; Server type = {1}.",
-                                ImportTypeToDescription(serverType), ImportTypeToDescription(clientType)));
+                                ImportTypeToDescription(clientType), ImportTypeToDescription(serverType)));
 
                     // Load the workspace up with the data we just read in.
                     if (workspace.Import(reader, uniqueness, clientType, serverType))
