@@ -140,10 +140,10 @@ namespace SelraNia.ViewModels
         /// </summary>
         public override void LoadConfig(MemoryStream serverConfig, MemoryStream clientConfig, bool workspaceLoadedFromBridgeWay)
         {
-            // The model is reset every time, even for a workspace read from the unit, unlike the
-            // Ethernet-J1939 and Modbus-J1939 workspaces. A side whose Load fails keeps standard
-            // values.
-            StandardConfig();
+            // Reset only when no workspace was read from the unit, as the Ethernet-J1939 and
+            // Modbus-J1939 workspaces do, so the restored J1939 points are kept.
+            if (!workspaceLoadedFromBridgeWay)
+                StandardConfig();
 
             var _tempConfig = (BwProfinetToJ1939)_bridgeWay;
             Config_Profinet profinetConfig = new Config_Profinet();
