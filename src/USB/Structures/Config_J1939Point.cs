@@ -22,18 +22,6 @@ namespace SelraNia.USB.Structures
         public ushort MsgOffset { get; set; }
         public byte Priority { get; set; }
 
-        public void CopyTo(ref Config_J1939Point destination)
-        {
-            destination.PointType = PointType;
-            destination.TargetAddress = TargetAddress;
-            destination.Pgn = Pgn;
-            destination.BitLength = BitLength;
-            destination.TableOffset = TableOffset;
-            destination.UpdateRate = UpdateRate;
-            destination.MsgOffset = MsgOffset;
-            destination.Priority = Priority;
-        }
-
         public static int Size
         {
             get { return (Config_J1939PointSize); }

@@ -6,7 +6,6 @@ namespace SelraNia.USB.Structures
     /// </summary>
     public class FW_StartDownload
     {
-        private const int FW_StartDownloadSize = 10;
         public uint ImageID { get; set; }
         public uint ImageSize { get; set; }
         public ushort ChunkSize { get; set; }
@@ -16,11 +15,6 @@ namespace SelraNia.USB.Structures
             destination.ImageID = ImageID;
             destination.ImageSize = ImageSize;
             destination.ChunkSize = ChunkSize;
-        }
-
-        public static int Size
-        {
-            get { return (FW_StartDownloadSize); }
         }
     }
 }

@@ -17,12 +17,6 @@ namespace SelraNia.USB.Structures
         public ushort ErrorLogsLength { get; set; }
         public char[] ErrorLog { get; set; } = new char[0];
 
-        public void CopyTo(ref Read_ErrorLogs destination)
-        {
-            destination.ErrorLogsLength = ErrorLogsLength;
-            destination.ErrorLog = (char[])ErrorLog.Clone();
-        }
-
         public static int Size
         {
             get { return (Read_ErrorLogsSize); }
@@ -37,17 +31,6 @@ namespace SelraNia.USB.Structures
             ErrorLogsLength = reader.ReadUInt16();
             byte[] text = reader.ReadBytes(ErrorLogTextSize);
             ErrorLog = Encoding.Default.GetChars(text, 0, ErrorLogsLength);
-        }
-
-        /// <summary>
-        /// Unused text bytes are written as zeros to keep the area at exactly 700 bytes.
-        /// </summary>
-        public override void PackData(BinaryWriter writer)
-        {
-            writer.Write(ErrorLogsLength);
-            byte[] text = new byte[ErrorLogTextSize];
-            Encoding.Default.GetBytes(ErrorLog, 0, ErrorLog.Length, text, 0);
-            writer.Write(text, 0, text.Length);
         }
     }
 }
