@@ -66,7 +66,8 @@ namespace SelraNia
 
         public void Log(string format, params Object[] args)
         {
-            LogEntry le = new LogEntry(DateTime.Now, String.Format(format, args));
+            // A message given without arguments is logged as it is, braces included.
+            LogEntry le = new LogEntry(DateTime.Now, args.Length == 0 ? format : String.Format(format, args));
             // Log may run on any thread; the entry is timestamped here but added through the
             // captured context, so the bound collection only changes on that thread.
             _syncContext.Post(o => this.PostLogEntry(le), null);

@@ -1177,7 +1177,7 @@ namespace SelraNia.Models
                                 await theTask;
 
                             // A cancel from the progress view or a disconnect ends up here as a
-                            // status other than Success.
+                            // status other than Completed.
                             if (readConfig.Status != Transaction.CommunicationStatus.Completed)
                                 errorText = "Error reading the current configuration from the BridgeWay.";
 

@@ -340,7 +340,7 @@ namespace SelraNia.Views
             _syncContext.Post(o =>
             {
                 IsPerforming = false;
-                // Any status other than COMPLETED is treated as failure and re-enables Perform for
+                // Any status other than Completed is treated as failure and re-enables Perform for
                 // another attempt.
                 if (_operation.Status == Transaction.CommunicationStatus.Completed)
                 {

@@ -1,6 +1,6 @@
-// Stand-in for the Blend SDK's System.Windows.Interactivity, which cannot be had here: only the
-// members this program calls (behaviours attached to a control, and an event trigger that runs a
-// view-model command), written from its callers.
+// A small replacement for the Blend SDK's System.Windows.Interactivity, with the members this
+// program uses: behaviours attached to a control, and an event trigger that runs a view-model
+// command.
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Windows.Data;

@@ -20,16 +20,14 @@ namespace SelraNia.Tests
             public override void Post(SendOrPostCallback d, object state) => Posts.Add(() => d(state));
         }
 
-        [Fact]
-        public void EventLogEntryIsPostedToTheCapturedContext()
+        /// <summary>Runs log and waits for the entry holding expected to be added; returns it and the thread that added it.</summary>
+        private static EventLog.LogEntry WaitForEntry(string expected, Action log, out int addedOn)
         {
             // SimulatedDevice's static constructor is the first to touch EventLog.Instance (TESTS.md);
             // its plain context runs posts on the thread pool.
             RuntimeHelpers.RunClassConstructor(typeof(SimulatedDevice).TypeHandle);
-            string id = Guid.NewGuid().ToString();
-            string expected = "Saved workspace " + id + " to COM1.";
             var seen = new ManualResetEventSlim();
-            int addedOn = 0;
+            int thread = 0;
             EventLog.LogEntry entry = null;
             NotifyCollectionChangedEventHandler handler = (s, e) =>
             {
@@ -37,23 +35,41 @@ namespace SelraNia.Tests
                 if (added != null)
                 {
                     entry = added;
-                    addedOn = Thread.CurrentThread.ManagedThreadId;
+                    thread = Thread.CurrentThread.ManagedThreadId;
                     seen.Set();
                 }
             };
             EventLog.Instance.LogList.CollectionChanged += handler;
             try
             {
-                DateTime before = DateTime.Now;
-                EventLog.Instance.Log("Saved workspace {0} to {1}.", id, "COM1");
+                log();
                 Assert.True(seen.Wait(5000));
-                Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, addedOn);
-                Assert.InRange(entry.Time, before, DateTime.Now);
             }
             finally
             {
                 EventLog.Instance.LogList.CollectionChanged -= handler;
             }
+            addedOn = thread;
+            return entry;
+        }
+
+        [Fact]
+        public void EventLogEntryIsPostedToTheCapturedContext()
+        {
+            string id = Guid.NewGuid().ToString();
+            DateTime before = DateTime.Now;
+            var entry = WaitForEntry("Saved workspace " + id + " to COM1.",
+                () => EventLog.Instance.Log("Saved workspace {0} to {1}.", id, "COM1"), out int addedOn);
+            Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, addedOn);
+            Assert.InRange(entry.Time, before, DateTime.Now);
+        }
+
+        [Fact]
+        public void EventLogKeepsAMessageWithoutArgumentsAsGiven()
+        {
+            // WorkspaceManager hands in messages already formatted with the file path.
+            string message = @"Workspace saved: C:\{old}\" + Guid.NewGuid() + ".bwnxg";
+            WaitForEntry(message, () => EventLog.Instance.Log(message), out _);
         }
 
         [Fact]

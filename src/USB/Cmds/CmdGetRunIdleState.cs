@@ -8,7 +8,7 @@ namespace SelraNia.USB.Cmds
     public class CmdGetRunIdleState : BaseUSBCmd
     {
         /// <summary>
-        /// Starts as Invalid until a reply has been loaded.
+        /// Starts as RunIdle_NotDetected until a reply has been loaded.
         /// </summary>
         private byte _runIdleState = Resources.Constants.RunIdle_NotDetected;
 
@@ -30,7 +30,7 @@ namespace SelraNia.USB.Cmds
 
             byte state = Convert.ToByte(_responsePayload.ReadByte());
 
-            // Only known RunState values are accepted; anything else is logged and rejected.
+            // Only known RunIdle_* values are accepted; anything else is logged and rejected.
             switch (state)
             {
                 case Resources.Constants.RunIdle_Idle:
