@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace SelraNia
 {
@@ -50,6 +51,7 @@ namespace SelraNia
 		protected override void OnClosing(CancelEventArgs e)
 		{
 			Boolean isCanceled = false;
+			CommitFocusedTextBox(this, null);
 			// CanExit may set isCanceled. When it does, closing stops before base.OnClosing and
 			// before the background shutdown, so the workspace stays live.
 			WorkspaceManager.Instance.CanExit(ref isCanceled);
@@ -84,6 +86,16 @@ namespace SelraNia
 			base.OnClosed(e);
 
 			Application.Current.Shutdown(); // Close any other open helper windows / exit app.
+		}
+
+		/// <summary>
+		/// The menu is a focus scope of its own, so the TextBox being typed in keeps logical focus
+		/// and its LostFocus binding never updates: its text is pushed to the workspace here,
+		/// before any menu command runs and before closing asks about unsaved changes.
+		/// </summary>
+		private void CommitFocusedTextBox(object sender, RoutedEventArgs e)
+		{
+			(FocusManager.GetFocusedElement(this) as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
 		}
 
 		private void mnuEventLog_Click(object sender, RoutedEventArgs e)

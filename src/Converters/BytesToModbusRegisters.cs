@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using System.Windows.Data;
 using System.Globalization;
 
@@ -19,10 +20,12 @@ namespace SelraNia.Converters
 
             if (value is string && ushort.TryParse((string)value, out nRegisters))
             {
-                // 10 registers give 20 bytes. Unparsable text gives 0.
-                return nRegisters < 0 ? 0 : nRegisters * 2;
+                // 10 registers give 20 bytes, as the UInt16 the sizes are. A count whose bytes do not
+                // fit a UInt16, like unparsable text, is refused.
+                if (nRegisters <= ushort.MaxValue / 2)
+                    return (ushort)(nRegisters * 2);
             }
-            return 0;
+            return DependencyProperty.UnsetValue;
         }
     }
 }

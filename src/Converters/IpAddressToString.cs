@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
-using System.Net;
+using System.Linq;
+using System.Windows;
 using System.Windows.Data;
 
 namespace SelraNia.Converters
@@ -18,9 +19,13 @@ namespace SelraNia.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (IPAddress.TryParse(value as string, out IPAddress address) && address.GetAddressBytes().Length == 4)
-                return BitConverter.ToUInt32(address.GetAddressBytes(), 0);
-            return Binding.DoNothing;
+            // Only four dotted numbers 0-255; other text marks the box invalid and the model keeps
+            // its value.
+            string[] parts = (value as string ?? string.Empty).Split('.');
+            byte[] bytes = new byte[4];
+            if (parts.Length == 4 && Enumerable.Range(0, 4).All(i => byte.TryParse(parts[i], NumberStyles.None, CultureInfo.InvariantCulture, out bytes[i])))
+                return BitConverter.ToUInt32(bytes, 0);
+            return DependencyProperty.UnsetValue;
         }
     }
 }

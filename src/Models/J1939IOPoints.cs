@@ -234,6 +234,17 @@ namespace SelraNia.Models
             }
         }
 
+        /// <summary>
+        /// Counts the PGN and target address pairs again from the points, after a point was edited
+        /// in place, so the PGN count and Remove follow its new values.
+        /// </summary>
+        public void RecountPgnTargetAddressPairs()
+        {
+            _pgnTargetAddressPairs = Points.Where(p => !p.IsReserved)
+                .GroupBy(p => new PgnAddressPair { pgn = p.Pgn, targetAddress = p.TargetAddress })
+                .ToDictionary(g => g.Key, g => g.Count());
+        }
+
         public void Clear()
         {
             Points.Clear();

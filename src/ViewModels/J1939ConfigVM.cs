@@ -679,6 +679,19 @@ namespace SelraNia.ViewModels
             editPointWindow = null;
             dg.Focus();
         }
+
+        /// <summary>
+        /// A committed cell edit changed the point in place: its PGN and target address pair is
+        /// counted again, the table re-tested and the workspace marked unsaved, as after the edit
+        /// dialog.
+        /// </summary>
+        public void PointEditedInGrid(J1939IOPoints pointCollection)
+        {
+            pointCollection.RecountPgnTargetAddressPairs();
+            pointCollection.TestPointStatus();
+            RaisePropertyChanged(pointCollection == Outputs ? "OutputCount" : "InputCount");
+            IsChanged = true;
+        }
         #endregion Edit I/O routines
 
         #region Delete I/O routines

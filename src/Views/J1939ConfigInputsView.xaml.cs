@@ -5,6 +5,8 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
+using System.Windows.Data;
+using SelraNia.Models;
 
 namespace SelraNia.Views
 {
@@ -74,6 +76,19 @@ namespace SelraNia.Views
         private void SortInputs(object sender, RoutedEventArgs e)
         {
             CurrentVM.SortControlByProperty(dgInputs, "TableOffset", System.ComponentModel.ListSortDirection.Ascending);
+        }
+
+        /// <summary>
+        /// Reserved points are not edited in a cell either, as the Edit command leaves them alone.
+        /// </summary>
+        private void Point_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
+        {
+            e.Cancel = ((J1939IOPoint)e.Row.Item).IsReserved;
+        }
+
+        private void Point_SourceUpdated(object sender, DataTransferEventArgs e)
+        {
+            CurrentVM.PointEditedInGrid(CurrentVM.Inputs);
         }
     } // end class definition
 } // end namespace

@@ -2,6 +2,8 @@ namespace SelraNia.Views
 {
     using System.Windows;
     using System.Windows.Input;
+    using System.Windows.Data;
+    using SelraNia.Models;
     using SelraNia.ViewModels;
     using System.Windows.Controls;
     using System.Text.RegularExpressions;
@@ -75,6 +77,19 @@ namespace SelraNia.Views
         private void SortOutputs(object sender, RoutedEventArgs e)
         {
             this.CurrentVM.SortControlByProperty(this.dgOutputs, "TableOffset", ListSortDirection.Ascending);
+        }
+
+        /// <summary>
+        /// Reserved points are not edited in a cell either, as the Edit command leaves them alone.
+        /// </summary>
+        private void Point_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
+        {
+            e.Cancel = ((J1939IOPoint)e.Row.Item).IsReserved;
+        }
+
+        private void Point_SourceUpdated(object sender, DataTransferEventArgs e)
+        {
+            this.CurrentVM.PointEditedInGrid(this.CurrentVM.Outputs);
         }
     }
 }

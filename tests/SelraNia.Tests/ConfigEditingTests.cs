@@ -160,6 +160,13 @@ namespace SelraNia.Tests
             table.Remove(reserved);
             table.TestPgnCount(2, point, null);
             Assert.Equal((1, true), (table.PgnTargetAddressCount, point.IsValid));
+
+            // A point edited in its grid cell is counted under its new pair, and can still be removed.
+            a.TargetAddress = 7;
+            table.RecountPgnTargetAddressPairs();
+            Assert.Equal(2, table.PgnTargetAddressCount);
+            table.Remove(a);
+            Assert.Equal(1, table.PgnTargetAddressCount);
         }
 
         [Fact]
