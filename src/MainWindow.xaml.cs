@@ -64,8 +64,9 @@ namespace SelraNia
 
 			base.OnClosing(e);
 
-			// Shutdown runs off the UI thread so the window can finish closing without waiting.
-			// Its exceptions only reach debug output.
+			// Shutdown runs off the UI thread, and closing waits for it, so the application does not
+			// exit before the port is closed; the exit that Shutdown schedules bounds the wait. Its
+			// exceptions only reach debug output.
 			Task.Run(() =>
 			{
 				try
@@ -78,7 +79,7 @@ namespace SelraNia
 					Debug.WriteLine(ex.StackTrace);
 				}
 
-			});
+			}).Wait();
 		}
 
 		protected override void OnClosed(EventArgs e)

@@ -117,9 +117,9 @@ namespace SelraNia
         }
 
         /// <summary>
-        /// Shutdown the ActionBlock and optionally wait for completion
+        /// Shutdown the ActionBlock; the returned task optionally waits for its completion
         /// </summary>
-        public async void Shutdown(bool waitForCompletion = false)
+        public async Task Shutdown(bool waitForCompletion = false)
         {
             // Complete stops new posts; Cancel then skips whatever is still queued.
             _processor.Complete();

@@ -10,8 +10,7 @@ namespace SelraNia.Models
 {
     /// <summary>
     /// Base settings model for the gateway. EmptyConfig and CreateReservedPoints throw here, so
-    /// only a subclass that overrides both can be constructed with the parameterless constructor or
-    /// call Defaults.
+    /// only a subclass that overrides both can be constructed or call Defaults.
     /// </summary>
     [Serializable()]
     public class J1939 : ObservableObject
@@ -46,11 +45,11 @@ namespace SelraNia.Models
         }
 
         /// <summary>
-        /// Loads I/O points too, but NetworkAddresses, Inputs and Outputs are never created on this
-        /// path, so the Clear calls inside LoadFromStructure need those tables to exist already.
+        /// Loads I/O points too, into the empty tables that EmptyConfig creates first.
         /// </summary>
         public J1939(Config_J1939 source)
         {
+            EmptyConfig();
             LoadFromStructure(source, true);
         }
 

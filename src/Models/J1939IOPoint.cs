@@ -235,7 +235,7 @@ namespace SelraNia.Models
         }
 
         [XmlAttribute()]
-        [Range(0, Int32.MaxValue, ErrorMessage = _errorPGNOffset)]
+        [Range(0, UInt16.MaxValue, ErrorMessage = _errorPGNOffset)]
         [ValidateOnPropertyChanged()]
         public int PgnOffset
         {

@@ -37,8 +37,12 @@ namespace SelraNia.Models
         void OnObserveePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             int propIndex;
-            // Property names that are not in the watched list are ignored.
-            if (_propNameToIndex.TryGetValue(e.PropertyName, out propIndex))
+            // A null or empty name means every property changed; names that are not in the
+            // watched list are ignored.
+            if (string.IsNullOrEmpty(e.PropertyName))
+                foreach (var pair in _propNameToIndex)
+                    this.Items[pair.Value].UpdateValue(sender, pair.Key);
+            else if (_propNameToIndex.TryGetValue(e.PropertyName, out propIndex))
                 this.Items[propIndex].UpdateValue(sender, e.PropertyName);
         }
 

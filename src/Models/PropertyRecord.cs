@@ -48,11 +48,14 @@ namespace SelraNia.Models
         {
             object propValue = obj.GetType().GetProperty(propName).GetValue(obj, null);
 
-            // When the value is null, the previous text is kept, which is the empty string set in
-            // the constructor.
+            // A null value shows as empty text.
             if (propValue != null)
             {
                 Value = propValue.ToString();
+            }
+            else
+            {
+                Value = String.Empty;
             }
         }
     }

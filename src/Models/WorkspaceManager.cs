@@ -114,10 +114,12 @@ namespace SelraNia.Models
                 });
 
             // Shutdown at the convenience of the operation processor
-            _processor.ShutdownAsync();
+            Task processorShutdown = _processor.ShutdownAsync();
 
             // close port logger thread -- dispose ok
-            PortTrace.Instance.Shutdown(true);
+            PortTrace.Instance.Shutdown(true).Wait();
+            // Returns once the port is closed, so the caller can wait for it before exiting.
+            processorShutdown.Wait();
         }
         #endregion SINGLETON
 

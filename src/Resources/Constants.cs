@@ -359,7 +359,7 @@ namespace SelraNia.Resources
         public const string Hostname_ValidChars = "[-a-zA-Z0-9]";
         public const string Hostname_InvalidChars = "[^-a-zA-Z0-9]";
         // hostname regex
-        public const string Hostname_Valid = "^[^-0-9 ]" + Hostname_ValidChars + "*(?<!-)$";
+        public const string Hostname_Valid = "^[a-zA-Z]" + Hostname_ValidChars + "*(?<!-)$";
 
         // mean time before upating status
         public const int StatusUpdateInterval = 2000;

@@ -219,7 +219,7 @@ namespace SelraNia.USB
                         {
                             // ... the catch here but that is ok, 
                             // the port is closing so we don't want to re-throw the exception.
-                            if (wex.HResult != -2147024775 /*0x800703E9*/)
+                            if (wex.HResult != -2147024775 /*0x80070079*/)
                             {
                                 // It is another exception, e.g. access denied
                                 throw;

@@ -68,10 +68,9 @@ namespace SelraNia.USB
         }
 
         /// <summary>
-        /// async void, so callers cannot await it and its exceptions are not returned to them. The
-        /// port is closed only after the queue has drained.
+        /// The port is closed only after the queue has drained; the returned task completes then.
         /// </summary>
-        public async void ShutdownAsync()
+        public async Task ShutdownAsync()
         {
             // Attempt to gracefully shutdown.
             using (Task theTask = _processor.Completion)     // Wait for stop

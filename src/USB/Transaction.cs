@@ -39,7 +39,7 @@ namespace SelraNia.USB
         protected MemoryStream _request;
 
         /// <summary>
-        /// Hands out sequence numbers 1..0xFFFF and wraps back to 1, so 0 is never produced; the
+        /// Hands out sequence numbers 1..0xFFFE and wraps back to 1, so 0 and 0xFFFF are never produced; the
         /// lock keeps concurrent transactions from getting the same number.
         /// </summary>
         static private ushort NextTns()
@@ -56,9 +56,9 @@ namespace SelraNia.USB
                 }
                 else
                 {
-                    // After 0xFFFF has been handed out the counter restarts at 1, skipping 0.
-                    _nextTns = 1;
-                    return (0xFFFF);
+                    // At 0xFFFF the counter restarts at 1, skipping both reserved numbers.
+                    _nextTns = 2;
+                    return (1);
                 }
             }
         }

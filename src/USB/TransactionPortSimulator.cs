@@ -122,10 +122,11 @@ namespace SelraNia.USB
             }
 
             // A detached device behaves like a silent one: the full timeout elapses, then a
-            // TimeoutException is thrown.
+            // TimeoutException is thrown, unless the token is cancelled first.
             if (port.BwState == SimulatedPort.BridgeWayState.Detached)
             {
-                Task.Delay(timeoutMs).Wait();
+                ct.WaitHandle.WaitOne(timeoutMs);
+                ct.ThrowIfCancellationRequested();
 
                 // This process appears to take 2 seconds by default, but Unplugged BW usually times out and
                 // we need a disconnect notification

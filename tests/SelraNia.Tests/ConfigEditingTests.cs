@@ -181,18 +181,21 @@ namespace SelraNia.Tests
             point.UpdateRateMs = 5;
             point.Pgn = 0x40000;
             point.TableOffset = 0x4000;
+            point.PgnOffset = 0x10000; // the device holds it in 16 bits
             Assert.False(point.IsValid);
             Assert.Equal("Target Address must be 255 or between 0 to 253.", point["TargetAddress"]);
             Assert.Equal("Update Rate must be 0 or between 10 and 65535.", point["UpdateRateMs"]);
             Assert.Equal("PGN must be between 0 and 262143.", point["Pgn"]);
             Assert.Equal("TableOffset must be between 0 and 16383.", point["TableOffset"]);
-            Assert.Equal(5, point.Error.Split('\n').Length);
+            Assert.Equal("PgnOffset must be between 0 and 65535.", point["PgnOffset"]);
+            Assert.Equal(6, point.Error.Split('\n').Length);
 
             point.Priority = 7;
             point.TargetAddress = 253;
             point.UpdateRateMs = 0;
             point.Pgn = 0x3FFFF;
             point.TableOffset = 0x3FFF;
+            point.PgnOffset = 0xFFFF;
             Assert.True(point.IsValid);
             Assert.Equal("", point.Error);
 

@@ -85,6 +85,7 @@ namespace SelraNia.Tests
         {
             var config = new Config_J1939();
             Assert.True(config.Load(client));
+            Assert.Equal(Config_J1939.Size, client.Position); // the unused point slots are read past too
             model.LoadFromStructure(config, true);
             Assert.Equal(0x1122334455667788UL, model.DeviceName);
             Assert.Equal(J1939.BaudRate250K, model.BaudRate);

@@ -95,6 +95,9 @@ namespace SelraNia.Tests
 
             Assert.Equal(new[] { "COM3 Req 01-AB-FF", "COM3 Open " },
                 trace.LogList.Select(t => t.PortName + " " + t.Prefix + " " + t.PacketString));
+
+            // Closing the program waits for the trace to stop.
+            Assert.True(trace.Shutdown(true).Wait(5000));
         }
 
         private static readonly string[] Manuals =

@@ -87,6 +87,9 @@ namespace SelraNia.USB.Structures
 				point.ExtractData(reader);
 				Points.Add(point);
 			}
+
+			// Skips the zero padding that PackData writes for the unused point slots.
+			reader.ReadBytes((200 - pointCount) * Config_J1939Point.Size);
 		}
 
 		//----------------------------------------------------------------------
