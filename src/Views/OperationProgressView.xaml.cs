@@ -124,27 +124,22 @@ namespace SelraNia.Views
         }
 
         /// <summary>
-        /// Started by PerformCommand; runs the operation body inside Task.Run.
+        /// Started by PerformCommand on the UI thread, so the progress reporter posts to the UI
+        /// thread in order, and the catch sees whatever PerformAsync throws.
         /// </summary>
         private async void PerformOperation()
         {
-            using (var theTask = Task.Run(() =>
+            try
             {
-                try
-                {
-                    PerformAsync();
-                }
-                catch (Exception)
-                {
-                    
-                }
-            })) // end task definition
+                await PerformAsync();
+            }
+            catch (Exception)
             {
-                await theTask; //Task has completed here
-            } // end using task
+                
+            }
         }
 
-        private async void PerformAsync()
+        private async Task PerformAsync()
         {
             // Each reported percentage goes through the Progress setter, which also updates the
             // text.

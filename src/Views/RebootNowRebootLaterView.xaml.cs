@@ -20,8 +20,8 @@ namespace SelraNia.Views
     public partial class RebootNowRebootLaterView : Window, INotifyPropertyChanged
     {
         /// <summary>
-        /// Captured on the constructing thread. PerformAsync runs on a pool thread and posts every
-        /// UI-state change back through this context.
+        /// Captured on the constructing thread. PerformAsync posts every UI-state change through
+        /// this context.
         /// </summary>
         readonly SynchronizationContext _syncContext;
 
@@ -296,28 +296,21 @@ namespace SelraNia.Views
 
         #region Public Methods
         /// <summary>
-        /// Because PerformAsync is async void, the Task.Run task completes at PerformAsync's first
-        /// await, not when the operation ends. The catch sees only exceptions thrown before that
-        /// point.
+        /// Started by PerformCommand on the UI thread, so the progress reporter posts to the UI
+        /// thread in order, and the catch sees whatever PerformAsync throws.
         /// </summary>
         private async void PerformOperation()
         {
-            using (var theTask = Task.Run(() =>
+            try
             {
-                try
-                {
-                    PerformAsync();
-                }
-                catch (Exception ex)
-                {
-                }
-            }))
+                await PerformAsync();
+            }
+            catch (Exception ex)
             {
-                await theTask;
             }
         }
 
-        private async void PerformAsync()
+        private async Task PerformAsync()
         {
             IProgress<float> progressHandler = new Progress<float>(percent => { Progress = percent; });
             // Post queues these flag changes without waiting, so the operation may already be

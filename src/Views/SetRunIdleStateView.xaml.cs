@@ -222,26 +222,20 @@ namespace SelraNia.Views
 
         #region Private Properties
         /// <summary>
-        /// PerformAsync is async void, so the awaited task finishes at PerformAsync's first await.
-        /// The catch covers only code before that.
+        /// Started by PerformCommand on the UI thread, so the progress reporter posts to the UI
+        /// thread in order, and the catch sees whatever PerformAsync throws.
         /// </summary>
         private async void PerformOperation()
         {
-            using (var theTask = Task.Run(() =>
+            try
             {
-                try
-                {
-                    PerformAsync();
-                }
-                catch (Exception ex)
-                {
-                }
-            }))
+                await PerformAsync();
+            }
+            catch (Exception ex)
             {
-                await theTask;
             }
         }
-        private async void PerformAsync()
+        private async Task PerformAsync()
         {
             // The source lives only for this run and is disposed when the method leaves the using
             // block, after the final post is queued.
