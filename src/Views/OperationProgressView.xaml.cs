@@ -154,6 +154,7 @@ namespace SelraNia.Views
             }), null);
 
             // Do the work of the operation
+            _cts = new CancellationTokenSource();
             await WorkspaceManager.Instance.SubmitOperation(_operation, progressObj, _cts.Token);
 
             // Set IsPerforming and Status on UI Thread
@@ -175,8 +176,8 @@ namespace SelraNia.Views
 
         public void CancelOperation()
         {
-            // Signals the token passed to SubmitOperation. The source is created once per window
-            // and never replaced, so once cancelled it stays cancelled for any later run here.
+            // Signals the token passed to SubmitOperation. Each run makes a fresh source, so a
+            // cancelled run does not cancel the next one.
             _cts.Cancel();
         }
 

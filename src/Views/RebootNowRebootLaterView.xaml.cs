@@ -86,8 +86,8 @@ namespace SelraNia.Views
         private readonly RelayCommand _rebootLaterCommand;
 
         /// <summary>
-        /// A single source is created per dialog and shared by every Perform attempt.
-        /// CancelOperation and OnClosing both signal it.
+        /// Each Perform attempt makes a fresh source, so a cancelled attempt does not cancel the
+        /// next. CancelOperation and OnClosing both signal the latest.
         /// </summary>
         CancellationTokenSource _cts = new CancellationTokenSource();
 
@@ -323,6 +323,7 @@ namespace SelraNia.Views
                 AreRebootButtonsEnabled = false;
             }, null);
 
+            _cts = new CancellationTokenSource();
             using (var theTask = WorkspaceManager.Instance.SubmitOperation(_operation, progressHandler, _cts.Token))
             {
                 await theTask;
