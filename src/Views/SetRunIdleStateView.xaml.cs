@@ -296,7 +296,7 @@ namespace SelraNia.Views
                     else
                     {
                         Progress = 0;
-                        ProgressText = FailText;
+                        ProgressText = "Unable to set the BridgeWay run/idle state.";
                     }
                 }, null);
             }
