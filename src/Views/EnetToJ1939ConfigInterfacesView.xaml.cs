@@ -67,9 +67,9 @@ namespace SelraNia.Views
 
         private static bool IsCharAllowed(string text)
         {
-            // The pattern is unanchored, so IsMatch is true if any one character of the text
-            // matches. A multi-character composition passes with a single allowed character.
-            Regex regex = new Regex("[-a-zA-Z0-9]");
+            // The pattern is anchored, so every character of a multi-character composition must
+            // be allowed.
+            Regex regex = new Regex("^[-a-zA-Z0-9]+$");
             return regex.IsMatch(text);
         }
 

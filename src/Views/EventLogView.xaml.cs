@@ -60,14 +60,14 @@ namespace SelraNia.Views
 
         /// <summary>
         /// Column width only grows while entries are appended; it shrinks only after the log drops
-        /// below the measured index.
+        /// to or below the measured index.
         /// </summary>
         public void CorrectColumnWidths()
         {
             double totalWidth;
 
             //When the user clears the log, reset the calculation variables
-            if (Log.Count < _lastResizeCheckIndex)
+            if (Log.Count <= _lastResizeCheckIndex)
             {
                 _lastResizeCheckIndex = -1;
                 _currentColWidth = 20;

@@ -89,11 +89,14 @@ namespace SelraNia.Views
         protected string GetOSFriendlyName()
         {
             String result = string.Empty;
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
-            foreach (ManagementBaseObject os in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+            using (ManagementObjectCollection collection = searcher.Get())
             {
-                result = os["Caption"].ToString();
-                break;
+                foreach (ManagementBaseObject os in collection)
+                {
+                    result = os["Caption"].ToString();
+                    break;
+                }
             }
             return result;
         }

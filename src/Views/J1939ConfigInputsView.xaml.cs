@@ -38,8 +38,8 @@ namespace SelraNia.Views
         // true for characters that are digits
         private static bool IsCharAllowed(string text)
         {
-            // A single typed character passes only when it is 0 to 9.
-            Regex regex = new Regex("[0-9]");
+            // The text passes only when every character is 0 to 9.
+            Regex regex = new Regex("^[0-9]+$");
             return regex.IsMatch(text);
         }
 

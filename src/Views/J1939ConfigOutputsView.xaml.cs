@@ -56,9 +56,8 @@ namespace SelraNia.Views
 
         private static bool IsCharAllowed(string text)
         {
-            // IsMatch succeeds if any digit appears in the text. For single typed characters, this
-            // means digits only.
-            Regex regex = new Regex("[0-9]");
+            // IsMatch succeeds only if every character of the text is a digit.
+            Regex regex = new Regex("^[0-9]+$");
             return regex.IsMatch(text);
         }
 

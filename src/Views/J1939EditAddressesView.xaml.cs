@@ -46,6 +46,7 @@ namespace SelraNia.Views
             // Incoming values are copied as given, duplicates included. A value outside 0-253
             // stays in the used list but never appears among the unused ones.
             this._usedAddresses = new ObservableCollection<int>(networkAddresses);
+            this._isOKEnabled = this._usedAddresses.Count > 0;
             // Except keeps the order of _allAddresses, so the unused list is always ascending.
             this._unusedAddresses = new ObservableCollection<int>(this._allAddresses.Except(this._usedAddresses).ToList());
 

@@ -97,8 +97,10 @@ namespace SelraNia.Views
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Closing the window turns the trace view off in the workspace.
+            // Closing the window turns the trace view off in the workspace and stops following
+            // the shared log.
             Models.WorkspaceManager.Instance.ViewTraceLog = false;
+            PortTrace.Instance.LogList.CollectionChanged -= this.OnLogCollectionChanged;
             base.OnClosing(e);
         }
     }

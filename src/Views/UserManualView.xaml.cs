@@ -13,6 +13,7 @@ namespace SelraNia.Views
             InitializeComponent();
             Title = windowTitle;
             var doc = new XpsDocument(userManualLocation, System.IO.FileAccess.Read);
+            Closed += (sender, e) => doc.Close();
             // The document sequence is built from the package opened read-only above, so a missing
             // or unreadable file throws here in the constructor before the window shows.
             this.docView.Document = doc.GetFixedDocumentSequence();
