@@ -124,27 +124,22 @@ namespace SelraNia.Views
         }
 
         /// <summary>
-        /// Started by PerformCommand; runs the operation body inside Task.Run.
+        /// Started by PerformCommand on the UI thread, so the progress reporter posts to the UI
+        /// thread in order, and the catch sees whatever PerformAsync throws.
         /// </summary>
         private async void PerformOperation()
         {
-            using (var theTask = Task.Run(() =>
+            try
             {
-                try
-                {
-                    PerformAsync();
-                }
-                catch (Exception)
-                {
-                    
-                }
-            })) // end task definition
+                await PerformAsync();
+            }
+            catch (Exception)
             {
-                await theTask; //Task has completed here
-            } // end using task
+                
+            }
         }
 
-        private async void PerformAsync()
+        private async Task PerformAsync()
         {
             // Each reported percentage goes through the Progress setter, which also updates the
             // text.
@@ -159,6 +154,7 @@ namespace SelraNia.Views
             }), null);
 
             // Do the work of the operation
+            _cts = new CancellationTokenSource();
             await WorkspaceManager.Instance.SubmitOperation(_operation, progressObj, _cts.Token);
 
             // Set IsPerforming and Status on UI Thread
@@ -180,8 +176,8 @@ namespace SelraNia.Views
 
         public void CancelOperation()
         {
-            // Signals the token passed to SubmitOperation. The source is created once per window
-            // and never replaced, so once cancelled it stays cancelled for any later run here.
+            // Signals the token passed to SubmitOperation. Each run makes a fresh source, so a
+            // cancelled run does not cancel the next one.
             _cts.Cancel();
         }
 
