@@ -40,16 +40,18 @@ namespace SelraNia.ViewModels
                 // nothing.
                 if (Interlocked.CompareExchange(ref _updateCanRun, -1, -1) > 0)
                 {
-                    ConnectToBridgeWay();
+                    // Waits for the whole scan, so the gate below is set only after it ends.
+                    ConnectToBridgeWay().GetAwaiter().GetResult();
                 }
             }
             catch (Exception ex)
             {
-                // Also catches only exceptions from before the first await inside
-                // ConnectToBridgeWay.
+                // Catches exceptions from the whole scan; the scan is tried again unless stopped.
                 EventLog.Instance.Log("{0}.ConnectToBridgeWay generated an exception: \"{1}\"",
                                       GetType().Name,
                                       ex.Message);
+                if (!_cts.IsCancellationRequested)
+                    _updateTimer.Start();
             }
 
             _updateNotRunning.Set();
@@ -60,7 +62,7 @@ namespace SelraNia.ViewModels
         /// version did not match expected values). Continue to check for the proper instance
         /// to be connected and then transfer workspaces to the newly connected BridgeWay.
         /// </summary>
-        private async void ConnectToBridgeWay()
+        private async System.Threading.Tasks.Task ConnectToBridgeWay()
         {
             CommProcessor processor = WorkspaceManager.Instance.Processor;
 
@@ -113,6 +115,7 @@ namespace SelraNia.ViewModels
                     using (System.Threading.Tasks.Task submitGetIdentityTask =
                                        WorkspaceManager.Instance.SubmitOperation(getIdentityOp
                                                                               , null
+                                                                              , _cts.Token
                                                                               ))
                     {
                         await submitGetIdentityTask;
@@ -152,8 +155,9 @@ namespace SelraNia.ViewModels
             }
 
             // We didn't connect to a valid BridgeWay, so kick off the timer
-            // again until the user transfers workspaces at some point later in time.
-            _updateTimer.Start();
+            // again until the user transfers workspaces at some point later in time, unless stopped.
+            if (!_cts.IsCancellationRequested)
+                _updateTimer.Start();
         }
 
         /// <summary>
