@@ -42,7 +42,7 @@ namespace SelraNia.ViewModels
             set { WorkspaceManager.Instance.HasUnsavedChanges = value; }
         }
 
-        public DeviceNet DeviceNetConfig { get; private set; }
+        public DeviceNet DeviceNetConfig { get; internal set; }
 
         [System.ComponentModel.DataAnnotations.Range(0, 63, ErrorMessage = _errorMacAddress)]
         [System.ComponentModel.DataAnnotations.Display(Name = "MAC Address")]

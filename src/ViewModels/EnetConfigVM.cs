@@ -46,7 +46,7 @@ namespace SelraNia.ViewModels
             set { WorkspaceManager.Instance.HasUnsavedChanges = value; }
         }
 
-        public Ethernet EthernetConfig { get; private set; }
+        public Ethernet EthernetConfig { get; internal set; }
 
         /// <summary>
         /// Indicates whether the device is also a device net scanner.  This flag is used

@@ -25,8 +25,8 @@ namespace SelraNia.ViewModels
 
         public EnetToDnetConfigVM()
         {
-            // Sub-models are built on the current _bridgeWay's interfaces, so replacing BridgeWay
-            // later does not rebuild them.
+            // Sub-models are built on the current _bridgeWay's interfaces; the BridgeWay setter
+            // points them at the interfaces of a gateway assigned later.
             _ethernetConfigVM = new EnetConfigVM(_bridgeWay.ServerInterface);
             _dnetConfigVM = new DnetConfigVM(_bridgeWay.ClientInterface);
 
@@ -55,14 +55,22 @@ namespace SelraNia.ViewModels
         public BwEthernetToDeviceNet BridgeWay
         {
             get { return _bridgeWay; }
-            set { Set(ref _bridgeWay, value); }
+            set
+            {
+                Set(ref _bridgeWay, value, (oldVal, newVal) =>
+                {
+                    _ethernetConfigVM.EthernetConfig = newVal.ServerInterface;
+                    _dnetConfigVM.DeviceNetConfig = newVal.ClientInterface;
+                    ConfigurationChanged = true;
+                });
+            }
         }
 
         public IBridgeWay BridgeWayI
         {
             get { return _bridgeWay; }
             // The cast throws InvalidCastException if a gateway of another kind is assigned.
-            set { Set(ref _bridgeWay, (BwEthernetToDeviceNet)value); }
+            set { BridgeWay = (BwEthernetToDeviceNet)value; }
         }
 
         public EnetConfigVM EthernetConfig

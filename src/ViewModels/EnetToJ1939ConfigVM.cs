@@ -60,13 +60,21 @@ namespace SelraNia.ViewModels
         public BwEthernetToJ1939 BridgeWay
         {
             get { return _bridgeWay; }
-            set { Set(ref _bridgeWay, value); }
+            set
+            {
+                Set(ref _bridgeWay, value, (oldVal, newVal) =>
+                {
+                    _ethernetConfigVM.EthernetConfig = newVal.ServerInterface;
+                    _j1939ConfigVM.J1939Config = newVal.ClientInterface;
+                    ConfigurationChanged = true;
+                });
+            }
         }
 
         public IBridgeWay BridgeWayI
         {
             get { return _bridgeWay; }
-            set { Set(ref _bridgeWay, (BwEthernetToJ1939)value); }
+            set { BridgeWay = (BwEthernetToJ1939)value; }
         }
 
         public EnetConfigVM EthernetConfig

@@ -148,7 +148,7 @@ namespace SelraNia.ViewModels
             }
         }
 
-        public J1939 J1939Config { get; private set; }
+        public J1939 J1939Config { get; internal set; }
         public J1939IOPoints Inputs { get { return J1939Config.Inputs; } }
         public J1939IOPoints Outputs { get { return J1939Config.Outputs; } }
         /// <summary>

@@ -63,7 +63,7 @@ namespace SelraNia.ViewModels
         /// <summary>
         /// Property for the MbusConfigVM.ModbusConfig property
         /// </summary>
-        public Modbus ModbusConfig { get; private set; }
+        public Modbus ModbusConfig { get; internal set; }
 
         /// <summary>
         /// Property for the MbusConfigVM.ModbusAddress property

@@ -74,9 +74,17 @@ namespace SelraNia.ViewModels
         public BwModbusToJ1939 BridgeWay
         {
             get { return _bridgeWay; }
-            // Replacing _bridgeWay does not rebuild _modbusConfigVM or _j1939ConfigVM. They keep
-            // the interfaces of the object given at construction.
-            set { Set(ref _bridgeWay, value); }
+            // Replacing _bridgeWay points _modbusConfigVM and _j1939ConfigVM at the interfaces of
+            // the new object.
+            set
+            {
+                Set(ref _bridgeWay, value, (oldVal, newVal) =>
+                {
+                    _modbusConfigVM.ModbusConfig = newVal.ServerInterface;
+                    _j1939ConfigVM.J1939Config = newVal.ClientInterface;
+                    ConfigurationChanged = true;
+                });
+            }
         }
 
         /// <summary>
@@ -88,7 +96,7 @@ namespace SelraNia.ViewModels
             get { return _bridgeWay; }
             // This cast throws InvalidCastException if the value is not a BwModbusToJ1939. It is a
             // direct cast, not an "as" cast.
-            set { Set(ref _bridgeWay, (BwModbusToJ1939)value); }
+            set { BridgeWay = (BwModbusToJ1939)value; }
         }
 
         /// <summary>

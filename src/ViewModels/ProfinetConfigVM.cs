@@ -54,7 +54,7 @@ namespace SelraNia.ViewModels
         /// <summary>
         /// Contains Profinet device information for the current workspace/bridgeway loaded.
         /// </summary>
-        public Profinet ProfinetConfig { get; private set; }
+        public Profinet ProfinetConfig { get; internal set; }
 
         public bool IsDHCP
         {

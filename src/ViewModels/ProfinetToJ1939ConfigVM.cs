@@ -17,8 +17,8 @@ namespace SelraNia.ViewModels
     public class ProfinetToJ1939ConfigVM : ObservableObject, IDataErrorInfo, IConfigVM, IBridgeWayVM
     {
         /// <summary>
-        /// Both child view models wrap the interfaces of the single bridgeway created below, so
-        /// their edits land in that one object.
+        /// Both child view models wrap the interfaces of the bridgeway held below, so their edits
+        /// land in that one object.
         /// </summary>
         private ProfinetConfigVM _profinetConfigVM;
         private J1939ConfigVM _j1939ConfigVM;
@@ -64,9 +64,13 @@ namespace SelraNia.ViewModels
             }
             set
             {
-                // Replacing the bridgeway does not rebuild the child view models, so they keep the
-                // interfaces of the old object.
-                Set(ref _bridgeWay, value);
+                // The child view models are pointed at the interfaces of the new object.
+                Set(ref _bridgeWay, value, (oldVal, newVal) =>
+                {
+                    _profinetConfigVM.ProfinetConfig = newVal.ServerInterface;
+                    _j1939ConfigVM.J1939Config = newVal.ClientInterface;
+                    ConfigurationChanged = true;
+                });
             }
         }
 
@@ -76,7 +80,7 @@ namespace SelraNia.ViewModels
             get { return _bridgeWay; }
             // The cast throws InvalidCastException if the given bridgeway is not a
             // BwProfinetToJ1939.
-            set { Set(ref _bridgeWay, (BwProfinetToJ1939)value); }
+            set { BridgeWay = (BwProfinetToJ1939)value; }
         }
 
         /// <summary>
