@@ -138,6 +138,7 @@ namespace SelraNia.ViewModels
             }
         }
 
+        [DependsOn("ServerInterfaceType")]
         public bool IsModbusTCP
         {
             get
