@@ -52,7 +52,12 @@ namespace SelraNia.ViewModels
         /// Indicates whether the device is also a device net scanner.  This flag is used
         /// for I/O size validation.
         /// </summary>
-        public bool HasDeviceNetClient { get; set; }
+        public bool HasDeviceNetClient
+        {
+            get { return _hasDeviceNetClient; }
+            set { Set(ref _hasDeviceNetClient, value); }
+        }
+        private bool _hasDeviceNetClient;
 
         /// <summary>
         /// The two protocol flags are validated together, and each one depends on the other.

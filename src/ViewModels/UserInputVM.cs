@@ -155,10 +155,11 @@ namespace SelraNia.ViewModels
         /// <summary> Scans the current instance for properties with a <see cref="ValidateOnPropertyChangedAttribute"/>. </summary>
         private void ScanForValidationAttributes()
         {
-            // Inherited attributes are included and the scan uses the runtime type, so subclasses'
-            // marked public properties are found.
+            // Inherited attributes are included (Attribute.IsDefined, as PropertyInfo ignores the
+            // inherit flag) and the scan uses the runtime type, so subclasses' marked public
+            // properties are found.
             var marked = (from prop in GetType().GetProperties(PublicPropertyBindingFlags)
-                          where prop.GetCustomAttributes(typeof(ValidateOnPropertyChangedAttribute), true).Any()
+                          where Attribute.IsDefined(prop, typeof(ValidateOnPropertyChangedAttribute), true)
                           select prop.Name);
 
             foreach (var prop in marked)
