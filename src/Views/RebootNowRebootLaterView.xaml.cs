@@ -132,7 +132,7 @@ namespace SelraNia.Views
                 // "7.0%".
                 if (IsPerforming)
                 {
-                    ProgressText = String.Format("{0:F1}%", (float)_progress);
+                    ProgressText = String.Format("{0:F1}%", _progress);
                 }
 
             }

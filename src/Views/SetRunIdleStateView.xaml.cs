@@ -116,7 +116,7 @@ namespace SelraNia.Views
                 // IsPerforming is cleared leaves the status message intact.
                 if (IsPerforming)
                 {
-                    ProgressText = String.Format("{0:F1}%", (float)_progress);
+                    ProgressText = String.Format("{0:F1}%", _progress);
                 }
 
                 OnPropertyChanged("Progress");
