@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using SelraNia.Mvvm;
 using SelraNia.Models;
+using SelraNia.Resources;
 using SelraNia.USB;
 using SelraNia.USB.Operations;
 
@@ -26,11 +27,11 @@ namespace SelraNia.Views
         /// This value is shown until the read started on load completes. The same value is written
         /// back if that read fails.
         /// </summary>
-        byte _currentState = 3;
+        byte _currentState = Constants.RunIdle_NotDetected;
         /// <summary>
         /// Copied into the set operation at the start of each Set State run.
         /// </summary>
-        byte _requestedState = 1;
+        byte _requestedState = Constants.RunIdle_Run;
 
         string _progressText = "Reading current BridgeWay run/idle state...";
         float _progress = 0.0f;
@@ -354,7 +355,7 @@ namespace SelraNia.Views
                     {
                         // A failed read restores the initial CurrentState and shows FailText,
                         // which still invites the user to set the state.
-                        CurrentState = 3;
+                        CurrentState = Constants.RunIdle_NotDetected;
                         ProgressText = FailText;
                     }, null);
                 }
