@@ -36,7 +36,7 @@ namespace SelraNia.Views
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void HostnameTextBox_PeekAtInput(object sender, TextCompositionEventArgs e)
+		private void HostnameTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
 		{
 			// Setting Handled to true drops the typed text before the TextBox inserts it.
 			e.Handled = !IsCharAllowed(e.Text);

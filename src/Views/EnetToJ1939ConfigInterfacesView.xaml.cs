@@ -59,7 +59,7 @@ namespace SelraNia.Views
 
         #region IPv4 Editing enabling control
 
-        private void HostnameTextBox_PeekAtInput(object sender, TextCompositionEventArgs e)
+        private void HostnameTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // Setting Handled drops the typed text. Only letters, digits and hyphens get through.
             e.Handled = !IsCharAllowed(e.Text);

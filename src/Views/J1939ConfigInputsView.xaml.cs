@@ -28,7 +28,7 @@ namespace SelraNia.Views
         /// Setting Handled stops the typed text from reaching the box, so only digit entry gets
         /// through.
         /// </summary>
-        private void IntTextBox_PeekAtInput(object sender, TextCompositionEventArgs e)
+        private void IntTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // Replace the input if we don't allow it
             e.Handled = !IsCharAllowed(e.Text);

@@ -49,7 +49,7 @@ namespace SelraNia.Views
         /// Marking the event handled discards the typed text, so only text that passes
         /// IsCharAllowed reaches the box.
         /// </summary>
-        private void IntTextBox_PeekAtInput(object sender, TextCompositionEventArgs e)
+        private void IntTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             e.Handled = !IsCharAllowed(e.Text);
         }
