@@ -101,12 +101,12 @@ namespace SelraNia.Views
             int pos = 0;
             foreach (var item in (this.lvTableAddress.Items))
             {
-                // Every list item is expected to be a Register. Any other item would leave myItem
+                // Every list item is expected to be a Register. Any other item would leave register
                 // null and fail on the next line.
-                var myItem = item as Register;
+                var register = item as Register;
 
                 // Matching uses TableOffset only, and the first matching row wins.
-                if (myItem.TableOffset == _originalPoint.TableOffset)
+                if (register.TableOffset == _originalPoint.TableOffset)
                 {
                     lvTableAddress.SelectedIndex = pos;
                     lvTableAddress.Focus();
