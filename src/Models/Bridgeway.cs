@@ -1065,13 +1065,13 @@ namespace SelraNia.Models
                 var sb = new System.Text.StringBuilder(HostnameArraySize);
                 // The name ends at the first zero byte. If there is no zero byte, the whole array
                 // is read.
-                foreach( byte bytee in source.Hostname )
+                foreach( byte hostnameByte in source.Hostname )
                 {
-                    if ( 0 == bytee )
+                    if ( 0 == hostnameByte )
                     {
                         break;
                     }
-                    sb.Append(System.Convert.ToChar(bytee));
+                    sb.Append(System.Convert.ToChar(hostnameByte));
                 }
 
                 string hostname = sb.ToString();

@@ -212,11 +212,11 @@ namespace SelraNia.Models
 
             if (!doomedPoint.IsReserved)
             {
-                int ptaps = 0;
+                int pairCount = 0;
 
-                if (_pgnTargetAddressPairs.TryGetValue(pgnTargetAddressPair, out ptaps))
+                if (_pgnTargetAddressPairs.TryGetValue(pgnTargetAddressPair, out pairCount))
                 {
-                    if (ptaps > 1)
+                    if (pairCount > 1)
                     {
                         _pgnTargetAddressPairs[pgnTargetAddressPair] -= 1;
                     }
@@ -269,9 +269,9 @@ namespace SelraNia.Models
 
         public void UpdateRegisterBitAddresses()
         {
-            foreach(var lameDuck in Points)
+            foreach(var point in Points)
             {
-                lameDuck.UpdateRegisterBitAddress(BeginningRegister, RegisterSize);
+                point.UpdateRegisterBitAddress(BeginningRegister, RegisterSize);
             }
         }
 

@@ -61,27 +61,27 @@ namespace SelraNia.Models
             get { return _baudRate; }
             set
             {
-                byte value2 = value;
+                byte baudRate = value;
 
                 // Values outside 1 to 6 are mapped: 0x30 becomes 1, 0x60 becomes 2, and anything
                 // else becomes 3.
-                if (value2 < 1 || value2 > 6)
+                if (baudRate < 1 || baudRate > 6)
                 {
-                    switch (value2)
+                    switch (baudRate)
                     {
                         case 0x30: // '0' 48
-                            value2 = 1;
+                            baudRate = 1;
                             break;
                         case 0x60: // '`' 96
-                            value2 = 2;
+                            baudRate = 2;
                             break;
                         default:
-                            value2 = 3;
+                            baudRate = 3;
                             break;
                     }
                 }
 
-                Set(ref _baudRate, value2);
+                Set(ref _baudRate, baudRate);
             }
         }
 

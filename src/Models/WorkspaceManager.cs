@@ -64,7 +64,7 @@ namespace SelraNia.Models
             _setRunIdleStateCommand = new RelayCommand(WorkspaceSetRunIdleState);
             _updateFirmwareCommand = new RelayCommand(WorkspaceUpdateFirmware);
             _rebootCommand = new RelayCommand(WorkspaceRebootAsync);
-            _readerrorlogs = new RelayCommand(WorkspaceReadErrorLogsAsync);
+            _readErrorLogsCommand = new RelayCommand(WorkspaceReadErrorLogsAsync);
             _userManualCommand = new RelayCommand(WorkspaceUserManual);
             _aboutCommand = new RelayCommand(WorkspaceAbout);
             _autoScanCommand = new RelayCommand(DeviceNetAutoScan);
@@ -588,8 +588,8 @@ namespace SelraNia.Models
         /// <summary>
         /// Return the BRIDGEWAY Read Error Logs click command.
         /// </summary>
-        public RelayCommand ReadErrorLogs { get { return _readerrorlogs; } }
-        private readonly RelayCommand _readerrorlogs;
+        public RelayCommand ReadErrorLogs { get { return _readErrorLogsCommand; } }
+        private readonly RelayCommand _readErrorLogsCommand;
 
         /// <summary>
         /// Return the USER MANUAL click command.
@@ -2053,7 +2053,7 @@ namespace SelraNia.Models
                 try
                 {
                     // Use GZIP to decompress the file and load it out to a workspace file.
-                    using (FileStream toBeHot = File.Create(fileName))
+                    using (FileStream tempFile = File.Create(fileName))
                     {
                         // This constructor closes compressedWorkspace when the GZipStream is
                         // disposed, so the caller cannot read the stream after this method
@@ -2064,7 +2064,7 @@ namespace SelraNia.Models
                             // The stream is rewound before the first read, because a buffer that
                             // has just been filled is positioned at its end.
                             compressedWorkspace.Position = 0;
-                            decompressionStream.CopyTo(toBeHot);
+                            decompressionStream.CopyTo(tempFile);
                         }
                     }
                 }
