@@ -1,4 +1,5 @@
 using SelraNia.Mvvm;
+using SelraNia.Resources;
 using SelraNia.USB.Structures;
 using System;
 using System.Xml.Serialization;
@@ -781,13 +782,13 @@ namespace SelraNia.Models
             Duplex = DuplexAuto;
             IsDHCP = true;
             IsACD = true;
-            IPAddress = 1677830336u;
-            SubnetMask = 16777215u;
-            Gateway = 0u;
+            IPAddress = Constants.DefaultIPAddress;
+            SubnetMask = Constants.DefaultSubnetMask;
+            Gateway = Constants.DefaultGateway;
             IsEthernetIP = true;
             IsModbusTCP = false;
             IsSwapBytesEnabled = true;
-            ModbusTimeout = 5;
+            ModbusTimeout = Constants.Ethernet_DefaultModbusTimeout;
             InputPointsSize = InputPointsSizeDefault;
             OutputPointsSize = OutputPointsSizeDefault;
             Hostname = string.Empty;
@@ -1150,7 +1151,7 @@ namespace SelraNia.Models
             // Converts the imported milliseconds to whole seconds, rounding down, with a floor of
             // 1 second. For example, 2500 becomes 2, 999 becomes 1, and 0 becomes 1 while Modbus
             // TCP is switched off.
-            ModbusTimeout = Math.Max(1, timout_ms / 1000);
+            ModbusTimeout = Math.Max(Constants.Ethernet_MinModbusTimeout, timout_ms / 1000);
 
             return;
 

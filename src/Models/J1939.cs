@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using SelraNia.Mvvm;
+using SelraNia.Resources;
 using SelraNia.USB.Structures;
 
 namespace SelraNia.Models
@@ -352,10 +353,10 @@ namespace SelraNia.Models
 
             // The stored timeout is clamped to the 1000 to 60000 ms range. For example, 0 becomes
             // 1000 and 90000 becomes 60000; the enabled flag above was taken before clamping.
-            if (offlineTimeout < 1000)
-                offlineTimeout = 1000;
-            else if (offlineTimeout > 60000)
-                offlineTimeout = 60000;
+            if (offlineTimeout < Constants.J1939_MinOfflineTimeout)
+                offlineTimeout = Constants.J1939_MinOfflineTimeout;
+            else if (offlineTimeout > Constants.J1939_MaxOfflineTimeout)
+                offlineTimeout = Constants.J1939_MaxOfflineTimeout;
             OfflineTimeoutMs = offlineTimeout;
 
             if (version >= 6)
@@ -475,7 +476,7 @@ namespace SelraNia.Models
             this.IsBusOffCANResetEnabled = false;
 
             this.IsOfflineDetectionEnabled = false;
-            this.OfflineTimeoutMs = 3000;
+            this.OfflineTimeoutMs = Constants.J1939_DefaultOfflineTimeout;
 
             NetworkAddresses = new List<int>();
             Inputs = new J1939IOPoints
@@ -545,7 +546,7 @@ namespace SelraNia.Models
             this.IsBusOffCANResetEnabled = false;
 
             this.IsOfflineDetectionEnabled = false;
-            this.OfflineTimeoutMs = 3000;
+            this.OfflineTimeoutMs = Constants.J1939_DefaultOfflineTimeout;
 
             NetworkAddresses = new List<int>();
             // Modbus table of 2k x 16 bit registers
@@ -591,7 +592,7 @@ namespace SelraNia.Models
             this.IsBusOffCANResetEnabled = false;
 
             this.IsOfflineDetectionEnabled = false;
-            this.OfflineTimeoutMs = 3000;
+            this.OfflineTimeoutMs = Constants.J1939_DefaultOfflineTimeout;
 
             NetworkAddresses = new List<int>();
             Inputs = new J1939IOPoints

@@ -3,6 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Xml.Serialization;
 
 using SelraNia.Mvvm;
+using SelraNia.Resources;
 using SelraNia.ViewModels;
 using SelraNia.USB.Structures;
 
@@ -224,7 +225,7 @@ namespace SelraNia.Models
 
         [XmlAttribute()]
         [DependsOn("PgnTargetAddressOverflow")]
-        [Range(0, 0x3FFFF, ErrorMessage = _errorPGN)]
+        [Range(Constants.J1939_PgnMin, Constants.J1939_PgnMax, ErrorMessage = _errorPGN)]
         [Required(ErrorMessage = "{0} required.")]
         [Display(Name = "PGN")]
         [ValidateOnPropertyChanged()]
@@ -338,9 +339,9 @@ namespace SelraNia.Models
         public static ValidationResult ValidateUpdateRate(object value, ValidationContext validationContext)
         {
             J1939IOPoint instance = validationContext.ObjectInstance as J1939IOPoint;
-            int minimumUpdateRate = 10;
-            int maximumUpdateRate = 65535;
-            int noneUpdateRateMs = 0;
+            int minimumUpdateRate = Constants.J1939_MinUpdateRate;
+            int maximumUpdateRate = Constants.J1939_MaxUpdateRate;
+            int noneUpdateRateMs = Constants.J1939_NoUpdates_UpdateRate;
 
             // 0 means no update rate and is always allowed. Other values must be 10 to 65535,
             // which also fits the UInt16 written to the device.

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Serialization;
 using SelraNia.Mvvm;
+using SelraNia.Resources;
 
 namespace SelraNia.Models
 {
@@ -307,7 +308,7 @@ namespace SelraNia.Models
                 {
                     // With target address 255, a point with one of these two PGNs gets the DTC
                     // warning instead of the mixed-target check.
-                    if (((tPoint.Pgn == 65226) || (tPoint.Pgn == 65227)) && (tPoint.TargetAddress == 255))
+                    if (((tPoint.Pgn == Constants.Pgn_DM1) || (tPoint.Pgn == Constants.Pgn_DM2)) && (tPoint.TargetAddress == 255))
                     {
                         tPoint.StatusText = dtcWarningText;
                         tPoint.WarningStatus = true;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using SelraNia.Mvvm;
+using SelraNia.Resources;
 using SelraNia.USB.Structures;
 
 namespace SelraNia.Models
@@ -65,18 +66,18 @@ namespace SelraNia.Models
 
                 // Values outside 1 to 6 are mapped: 0x30 becomes 1, 0x60 becomes 2, and anything
                 // else becomes 3.
-                if (baudRate < 1 || baudRate > 6)
+                if (baudRate < BaudRate4800 || baudRate > BaudRate115200)
                 {
                     switch (baudRate)
                     {
                         case 0x30: // '0' 48
-                            baudRate = 1;
+                            baudRate = BaudRate4800;
                             break;
                         case 0x60: // '`' 96
-                            baudRate = 2;
+                            baudRate = BaudRate9600;
                             break;
                         default:
-                            baudRate = 3;
+                            baudRate = BaudRate19200;
                             break;
                     }
                 }
@@ -136,12 +137,12 @@ namespace SelraNia.Models
 
         private void EmptyConfig()
         {
-            NetworkAddress = 5;
-            BaudRate = 3;
-            Parity = 0;
-            StopBits = 1;
+            NetworkAddress = Constants.Modbus_DefaultNetworkAddress;
+            BaudRate = BaudRate19200;
+            Parity = ParityNone;
+            StopBits = StopBitsOne;
             IsSwapBytesEnabled = true;
-            Timeout = 5;
+            Timeout = Constants.Modbus_DefaultTimeout;
             InputPointsSize = 2048;
             OutputPointsSize = 2048;
         }
@@ -244,11 +245,11 @@ namespace SelraNia.Models
 
             // Convert from ms to s
             int timeout = reader.ReadInt32() / 1000;
-            this.Timeout = Convert.ToUInt16(Math.Max(1, timeout));
+            this.Timeout = Convert.ToUInt16(Math.Max(Constants.Modbus_MinTimeout, timeout));
 
             // These two values are read only to move the reader past them. Their values are
             // discarded.
-            if (clientType == 12 || serverType == 12)
+            if (clientType == Constants.BwConfigType_ModbusSlaveEnh || serverType == Constants.BwConfigType_ModbusSlaveEnh)
             {
                 int dummyPointsCount = reader.ReadInt32();
                 int dummyPointsOffset = reader.ReadInt32();

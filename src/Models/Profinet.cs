@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using SelraNia.Mvvm;
+using SelraNia.Resources;
 using SelraNia.USB.Structures;
 
 namespace SelraNia.Models
@@ -126,16 +127,16 @@ namespace SelraNia.Models
 
         private void EmptyConfig()
         {
-            Speed = 0;
-            Duplex = 0;
+            Speed = SpeedAuto;
+            Duplex = DuplexAuto;
             IsDHCP = true;
             IsACD = true;
             IsSwapBytesEnabled = true;
             // Because this is a uint, its bytes depend on byte order. On a little-endian layout
             // the first octet is in the lowest byte.
-            IPAddress = 0x6401A8C0;
-            SubnetMask = 0xFFFFFF;
-            Gateway = 0x0;
+            IPAddress = Constants.DefaultIPAddress;
+            SubnetMask = Constants.DefaultSubnetMask;
+            Gateway = Constants.DefaultGateway;
             InputPointsSize = 512;
             OutputPointsSize = 512;
         }
@@ -149,9 +150,9 @@ namespace SelraNia.Models
         {
             // Duplex and speed are normalised when copying, so values outside the constants are
             // written as half duplex and 10 Mbps.
-            if (Duplex == 0)
+            if (Duplex == DuplexAuto)
             {
-                destination.Duplex = 0;
+                destination.Duplex = DuplexAuto;
             }
             else if (Duplex == DuplexFull)
             {
@@ -162,9 +163,9 @@ namespace SelraNia.Models
                 destination.Duplex = DuplexHalf;
             }
 
-            if (Speed == 0)
+            if (Speed == SpeedAuto)
             {
-                destination.Speed = 0;
+                destination.Speed = SpeedAuto;
             }
             else if (Speed == SpeedHundredMbps)
             {
@@ -211,9 +212,9 @@ namespace SelraNia.Models
 
         public void LoadFromStructure(Config_Profinet source)
         {
-            if (source.Duplex == 0)
+            if (source.Duplex == DuplexAuto)
             {
-                Duplex = 0;
+                Duplex = DuplexAuto;
             }
             else if (source.Duplex == DuplexFull)
             {
@@ -224,9 +225,9 @@ namespace SelraNia.Models
                 Duplex = DuplexHalf;
             }
 
-            if (source.Speed == 0)
+            if (source.Speed == SpeedAuto)
             {
-                Speed = 0;
+                Speed = SpeedAuto;
             }
             else if (source.Speed == SpeedHundredMbps)
             {

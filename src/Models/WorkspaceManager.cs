@@ -292,7 +292,7 @@ namespace SelraNia.Models
         /// <summary>
         /// Values used before any device has identified itself.
         /// </summary>
-        private BW_Identity _bwIdentity = new BW_Identity(0x1000, 0xffff, 0xffffffff);
+        private BW_Identity _bwIdentity = new BW_Identity(Constants.DefaultMaxPacketSize, Constants.BwModel_Uninitialized, 0xffffffff);
 
         /// <summary>
         /// The maximum message size of the connected BridgeWay.
@@ -1008,7 +1008,7 @@ namespace SelraNia.Models
                     // and uniqueness defaults to 1. Layout with the marker: marker, uniqueness,
                     // server type, client type, four bytes each. Layout without it: server type at
                     // offset 0, client type at offset 4.
-                    if (reader.ReadUInt32() != 0xBADF00D1)
+                    if (reader.ReadUInt32() != Constants.BwConfigSignature)
                     {
                         // This is a state file.
                         uniqueness = 1;
@@ -1026,18 +1026,18 @@ namespace SelraNia.Models
                     // Each accepted pair of type codes matches in either order. For example, 9
                     // with 6 and 6 with 9 both pick the Ethernet-J1939 workspace. Any other pair,
                     // including every Profinet combination, reaches the FileFormatException below.
-                    if ((serverType == 9 && clientType == 6)
-                    || (serverType == 6 && clientType == 9))
+                    if ((serverType == Constants.BwConfigType_J1939 && clientType == Constants.BwConfigType_EtherNetIPSlave)
+                    || (serverType == Constants.BwConfigType_EtherNetIPSlave && clientType == Constants.BwConfigType_J1939))
                         workspace = BwEnetToJ1939WorkspaceVM.Instance;
-                    else if ((serverType == 9 && clientType == 8)
-                    || (serverType == 8 && clientType == 9)
-                    || (serverType == 9 && clientType == 12)
-                    || (serverType == 12 && clientType == 9))
+                    else if ((serverType == Constants.BwConfigType_J1939 && clientType == Constants.BwConfigType_ModbusSlave)
+                    || (serverType == Constants.BwConfigType_ModbusSlave && clientType == Constants.BwConfigType_J1939)
+                    || (serverType == Constants.BwConfigType_J1939 && clientType == Constants.BwConfigType_ModbusSlaveEnh)
+                    || (serverType == Constants.BwConfigType_ModbusSlaveEnh && clientType == Constants.BwConfigType_J1939))
                         workspace = BwMbusToJ1939WorkspaceVM.Instance;
-                    else if ((serverType == 1 && clientType == 6)
-                    || (serverType == 6 && clientType == 1)
-                    || (serverType == 2 && clientType == 6)
-                    || (serverType == 6 && clientType == 2))
+                    else if ((serverType == Constants.BwConfigType_DeviceNetMaster && clientType == Constants.BwConfigType_EtherNetIPSlave)
+                    || (serverType == Constants.BwConfigType_EtherNetIPSlave && clientType == Constants.BwConfigType_DeviceNetMaster)
+                    || (serverType == Constants.BwConfigType_DeviceNetSlave && clientType == Constants.BwConfigType_EtherNetIPSlave)
+                    || (serverType == Constants.BwConfigType_EtherNetIPSlave && clientType == Constants.BwConfigType_DeviceNetSlave))
                         workspace = BwEnetToDnetWorkspaceVM.Instance;
 
                     if (workspace == null)
