@@ -96,10 +96,9 @@ namespace SelraNia
                             TraceEntry entry;
                             if (packet != null)
                             {
-                                var hex_packet = packet.ToArray();
                                 // Bytes {0x01, 0xAB} become "01-AB"; an empty array gives an empty
                                 // string.
-                                var packetString = BitConverter.ToString(hex_packet);
+                                var packetString = BitConverter.ToString(packet.ToArray());
                                 entry = new TraceEntry(timestamp, portname, prefix, packetString);
                             }
                             else

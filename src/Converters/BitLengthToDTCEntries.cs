@@ -28,7 +28,7 @@ namespace SelraNia.Converters
             string strEntries = value as string;
             int nEntries;
 
-            if (strEntries is string && Int32.TryParse((string)strEntries, out nEntries))
+            if (strEntries is string && Int32.TryParse(strEntries, out nEntries))
             {
                 // The reverse of Convert: 2 entries give 2*32+16 = 80 bits. The result is clamped
                 // to 48 (1 entry) through 4112 (128 entries).

@@ -71,7 +71,7 @@ namespace SelraNia.Models
             this.UpdateRateMs = 0;
             this.Priority = 6;
             // 0xFF is the only value above 0xFD that ValidateTargetAddress accepts.
-            this.TargetAddress = (int)0xFF;
+            this.TargetAddress = 0xFF;
             this.PgnTargetAddressOverflow = false;
         }
 
