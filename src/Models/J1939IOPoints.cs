@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Serialization;
 using SelraNia.Mvvm;
+using SelraNia.Resources;
 
 namespace SelraNia.Models
 {
@@ -212,11 +213,11 @@ namespace SelraNia.Models
 
             if (!doomedPoint.IsReserved)
             {
-                int ptaps = 0;
+                int pairCount = 0;
 
-                if (_pgnTargetAddressPairs.TryGetValue(pgnTargetAddressPair, out ptaps))
+                if (_pgnTargetAddressPairs.TryGetValue(pgnTargetAddressPair, out pairCount))
                 {
-                    if (ptaps > 1)
+                    if (pairCount > 1)
                     {
                         _pgnTargetAddressPairs[pgnTargetAddressPair] -= 1;
                     }
@@ -269,9 +270,9 @@ namespace SelraNia.Models
 
         public void UpdateRegisterBitAddresses()
         {
-            foreach(var lameDuck in Points)
+            foreach(var point in Points)
             {
-                lameDuck.UpdateRegisterBitAddress(BeginningRegister, RegisterSize);
+                point.UpdateRegisterBitAddress(BeginningRegister, RegisterSize);
             }
         }
 
@@ -307,7 +308,7 @@ namespace SelraNia.Models
                 {
                     // With target address 255, a point with one of these two PGNs gets the DTC
                     // warning instead of the mixed-target check.
-                    if (((tPoint.Pgn == 65226) || (tPoint.Pgn == 65227)) && (tPoint.TargetAddress == 255))
+                    if (((tPoint.Pgn == Constants.Pgn_DM1) || (tPoint.Pgn == Constants.Pgn_DM2)) && (tPoint.TargetAddress == 255))
                     {
                         tPoint.StatusText = dtcWarningText;
                         tPoint.WarningStatus = true;
