@@ -49,10 +49,9 @@ namespace SelraNia.Views
 		/// <returns></returns>
 		private static bool IsCharAllowed(string text)
 		{
-			// The pattern is unanchored, so any single matching character passes. Typed input
-			// normally arrives one character at a time. Example: "a" and "-" pass, while "." and
-			// "_" are rejected.
-			Regex reg = new Regex(@"[-a-zA-Z0-9]");
+			// The pattern is anchored, so every character of a multi-character composition must
+			// be allowed. Example: "a" and "-" pass, while "." and "_" are rejected.
+			Regex reg = new Regex(@"^[-a-zA-Z0-9]+$");
 			return reg.IsMatch(text);
 		}
 
