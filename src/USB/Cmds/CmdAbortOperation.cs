@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdAbortOperation() : base()
         {
-            _command = 0x06;
+            _command = Resources.Constants.BwCmd_AbortOperations;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdClearFaults() : base()
         {
-            _command = 0x05;
+            _command = Resources.Constants.BwCmd_ClearFaults;
         }
     }
 }

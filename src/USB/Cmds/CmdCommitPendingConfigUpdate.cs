@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdCommitPendingConfigUpdate() : base()
         {
-            _command = 0x60;
+            _command = Resources.Constants.BwCmd_CommitPendingConfigUpdate;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdCompleteFirmwareDownload() : base()
         {
-            _command = 0x73;
+            _command = Resources.Constants.BwCmd_CompleteFirmwareDownload;
         }
     }
 }

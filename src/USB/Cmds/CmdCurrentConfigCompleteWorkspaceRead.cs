@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdCurrentConfigCompleteWorkspaceRead() : base()
         {
-            _command = 0x5D;
+            _command = Resources.Constants.BwCmd_CurrentConfig_CompleteWorkspaceRead;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdCurrentConfigStartWorkspaceRead() : base()
         {
-            _command = 0x5B;
+            _command = Resources.Constants.BwCmd_CurrentConfig_StartWorkspaceRead;
         }
     }
 }

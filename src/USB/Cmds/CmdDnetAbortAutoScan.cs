@@ -11,7 +11,7 @@ namespace SelraNia.USB.Cmds
 
         public CmdDnetAbortAutoScan() : base()
         {
-            _command = 0x81;
+            _command = Resources.Constants.BwCmd_DevNet_AbortAutoScan;
             _expectedResponseLength = 1;
         }
 

@@ -34,7 +34,7 @@ namespace SelraNia.USB.Cmds
         /// </summary>
         public CmdDnetStartAutoScan() : base()
         {
-            _command = 0x80;
+            _command = Resources.Constants.BwCmd_DevNet_StartAutoScan;
             _expectedResponseLength = 1;
         }
 

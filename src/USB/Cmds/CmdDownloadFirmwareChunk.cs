@@ -24,13 +24,13 @@ namespace SelraNia.USB.Cmds
         public CmdDownloadFirmwareChunk()
             : base()
         {
-            _command = 0x72;
+            _command = Resources.Constants.BwCmd_DownloadFirmwareChunk;
         }
 
         public CmdDownloadFirmwareChunk(ushort chunkNumber, byte[] chunkData, ushort chunkDataLength)
             : base()
         {
-            _command = 0x72;
+            _command = Resources.Constants.BwCmd_DownloadFirmwareChunk;
 
             // Only the first chunkDataLength bytes are copied, so reusing the caller's buffer does
             // not change this chunk.

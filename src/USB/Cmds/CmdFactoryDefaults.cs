@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdFactoryDefaults(): base()
         {
-            _command = 0x5E;
+            _command = Resources.Constants.BwCmd_PendingConfig_FactoryDefaults;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace SelraNia.USB.Cmds
         public CmdGetMajorFault()
             : base()
         {
-            _command = 0x04;
+            _command = Resources.Constants.BwCmd_GetMajorFault;
             _expectedResponseLength = 1;
         }
 

@@ -14,7 +14,7 @@ namespace SelraNia.USB.Cmds
 
         public CmdGetRunIdleState() : base()
         {
-            _command = 0x02;
+            _command = Resources.Constants.BwCmd_GetRunIdleState;
             _expectedResponseLength = 1;
         }
 

@@ -21,7 +21,7 @@ namespace SelraNia.USB.Cmds
         public CmdIdentity()
             : base()
         {
-            _command = 0x00;
+            _command = Resources.Constants.BwCmd_Identity;
             // The reply must be exactly BW_Identity.Size bytes.
             _expectedResponseLength = BW_Identity.Size;
         }

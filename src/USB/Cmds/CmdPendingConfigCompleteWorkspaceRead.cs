@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdPendingConfigCompleteWorkspaceRead() : base()
         {
-            _command = 0x5A;
+            _command = Resources.Constants.BwCmd_PendingConfig_CompleteWorkspaceRead;
         }
     }
 }

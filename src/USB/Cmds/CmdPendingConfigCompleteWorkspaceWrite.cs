@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdPendingConfigCompleteWorkspaceWrite() : base()
         {
-            _command = 0x57;
+            _command = Resources.Constants.BwCmd_PendingConfig_CompleteWorkspaceWrite;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdPendingConfigStartWorkspaceRead() : base()
         {
-            _command = 0x58;
+            _command = Resources.Constants.BwCmd_PendingConfig_StartWorkspaceRead;
         }
     }
 }

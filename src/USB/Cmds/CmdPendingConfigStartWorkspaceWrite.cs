@@ -24,7 +24,7 @@ namespace SelraNia.USB.Cmds
         public CmdPendingConfigStartWorkspaceWrite()
             : base()
         {
-            _command = 0x55;
+            _command = Resources.Constants.BwCmd_PendingConfig_StartWorkspaceWrite;
         }
 
         public override bool PreparePayload()

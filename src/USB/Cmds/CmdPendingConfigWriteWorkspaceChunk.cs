@@ -23,13 +23,13 @@ namespace SelraNia.USB.Cmds
         public CmdPendingConfigWriteWorkspaceChunk()
             : base()
         {
-            _command = 0x56;
+            _command = Resources.Constants.BwCmd_PendingConfig_WriteWorkspaceChunk;
         }
 
         public CmdPendingConfigWriteWorkspaceChunk(ushort chunkNumber, byte[] chunkData, ushort chunkDataLength)
             : base()
         {
-            _command = 0x56;
+            _command = Resources.Constants.BwCmd_PendingConfig_WriteWorkspaceChunk;
 
             // Copies only the valid bytes, because the caller reuses its read buffer for every
             // chunk.

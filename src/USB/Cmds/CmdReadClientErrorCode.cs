@@ -12,7 +12,7 @@ namespace SelraNia.USB.Cmds
         public CmdReadClientErrorCode()
             : base()
         {
-            _command = 0x23;
+            _command = Resources.Constants.BwCmd_ReadClientErrorCode;
             _expectedResponseLength = 1;
         }
 

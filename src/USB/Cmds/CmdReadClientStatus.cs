@@ -12,7 +12,7 @@ namespace SelraNia.USB.Cmds
         public CmdReadClientStatus()
             : base()
         {
-            _command = 0x21;
+            _command = Resources.Constants.BwCmd_ReadClientStatus;
             _expectedResponseLength = 1;
         }
 

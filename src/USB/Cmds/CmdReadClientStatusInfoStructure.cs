@@ -9,7 +9,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdReadClientStatusInfoStructure() : base()
         {
-            _command = 0x25;
+            _command = Resources.Constants.BwCmd_ReadClientStatusInfoStruct;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace SelraNia.USB.Cmds
         /// </summary>
         public CmdReadPendingConfigEthernet() : base()
         {
-            _command = 0x47;
+            _command = Resources.Constants.BwCmd_ReadPendingConfig_Ethernet;
         }
     }
 
@@ -23,7 +23,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdReadCurrentConfigEthernet() : base()
         {
-            _command = 0x40;
+            _command = Resources.Constants.BwCmd_ReadCurrentConfig_Ethernet;
         }
     }
 
@@ -73,7 +73,7 @@ namespace SelraNia.USB.Cmds
         /// </summary>
         public CmdReadPendingConfigJ1939() : base()
         {
-            _command = 0x4C;
+            _command = Resources.Constants.BwCmd_ReadPendingConfig_J1939;
         }
     }
 
@@ -84,7 +84,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdReadCurrentConfigJ1939() : base()
         {
-            _command = 0x45;
+            _command = Resources.Constants.BwCmd_ReadCurrentConfig_J1939;
         }
     }
 

@@ -15,7 +15,7 @@ namespace SelraNia.USB.Cmds
         /// </summary>
         public CmdReadPendingConfigWorkspaceChunk(ushort chunkNumber) : base(chunkNumber)
         {
-            _command = 0x59;
+            _command = Resources.Constants.BwCmd_PendingConfig_ReadWorkspaceChunk;
         }
     }
 
@@ -29,7 +29,7 @@ namespace SelraNia.USB.Cmds
         /// </summary>
         public CmdReadCurrentConfigWorkspaceChunk(ushort chunkNumber) : base(chunkNumber)
         {
-            _command = 0x5C;
+            _command = Resources.Constants.BwCmd_CurrentConfig_ReadWorkspaceChunk;
         }
     }
 

@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdReadCurrentConfigDeviceNet() : base()
         {
-            _command = 0x46;
+            _command = Resources.Constants.BwCmd_ReadCurrentConfig_Devicenet;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdReadCurrentConfigModbus() : base()
         {
-            _command = 0x41;
+            _command = Resources.Constants.BwCmd_ReadCurrentConfig_ModbusRtu;
         }
     }
 }

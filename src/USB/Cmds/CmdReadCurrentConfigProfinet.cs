@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdReadCurrentConfigProfinet() : base()
         {
-            _command = 0x42;
+            _command = Resources.Constants.BwCmd_ReadCurrentConfig_Profinet;
         }
     }
 }

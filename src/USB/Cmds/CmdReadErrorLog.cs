@@ -11,7 +11,7 @@ namespace SelraNia.USB.Cmds
 
         public CmdReadErrorLog() : base()
         {
-            _command = 0x07;
+            _command = Resources.Constants.BWCmd_ReadErrorLogs;
             _expectedResponseLength = Read_ErrorLogs.Size;
         }
 

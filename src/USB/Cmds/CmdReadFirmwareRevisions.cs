@@ -14,7 +14,7 @@ namespace SelraNia.USB.Cmds
 
         public CmdReadFirmwareRevisions()
         {
-            _command = 0x70;
+            _command = Resources.Constants.BwCmd_ReadFirmwareRevisions;
             _expectedResponseLength = 4;
         }
 

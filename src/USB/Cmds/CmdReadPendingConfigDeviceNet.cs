@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdReadPendingConfigDeviceNet() : base()
         {
-            _command = 0x4D;
+            _command = Resources.Constants.BwCmd_ReadPendingConfig_Devicenet;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdReadPendingConfigModbus() : base()
         {
-            _command = 0x48;
+            _command = Resources.Constants.BwCmd_ReadPendingConfig_ModbusRtu;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     {
         public CmdReadPendingConfigProfinet() : base()
         {
-            _command = 0x49;
+            _command = Resources.Constants.BwCmd_ReadPendingConfig_Profinet;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace SelraNia.USB.Cmds
         /// </summary>
         public CmdReadServerErrorCode()
         {
-            _command = 0x22;
+            _command = Resources.Constants.BwCmd_ReadServerErrorCode;
             _expectedResponseLength = 1;
         }
 

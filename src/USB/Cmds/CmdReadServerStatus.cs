@@ -14,7 +14,7 @@ namespace SelraNia.USB.Cmds
         /// </summary>
         public CmdReadServerStatus()
         {
-            _command = 0x20;
+            _command = Resources.Constants.BwCmd_ReadServerStatus;
             _expectedResponseLength = 1;
         }
 

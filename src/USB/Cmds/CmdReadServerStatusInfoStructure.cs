@@ -119,7 +119,7 @@ namespace SelraNia.USB.Cmds
         /// </summary>
         public CmdReadServerStatusInfoStructure()
         {
-            _command = 0x24;
+            _command = Resources.Constants.BwCmd_ReadServerStatusInfoStruct;
         }
     }
 

@@ -10,7 +10,7 @@ namespace SelraNia.USB.Cmds
         /// </summary>
         public CmdReboot()
         {
-            _command = 0x01;
+            _command = Resources.Constants.BwCmd_Reboot;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace SelraNia.USB.Cmds
         public CmdSetRunIdleState(byte setState)
         {
             // Expects a one-byte reply that reports the resulting state.
-            _command = 3;
+            _command = Resources.Constants.BwCmd_SetRunIdleState;
             _expectedResponseLength = 1;
             _setState = setState;
         }

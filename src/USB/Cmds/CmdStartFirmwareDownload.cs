@@ -36,12 +36,12 @@ namespace SelraNia.USB.Cmds
 
         public CmdStartFirmwareDownload()
         {
-            _command = 0x71;
+            _command = Resources.Constants.BwCmd_StartFirmwareDownload;
         }
 
         public CmdStartFirmwareDownload(FW_StartDownload startDownload)
         {
-            _command = 0x71;
+            _command = Resources.Constants.BwCmd_StartFirmwareDownload;
             // Copies the argument into the field, so later changes to the caller's structure have
             // no effect.
             startDownload.CopyTo(ref _startDownload);

@@ -10,7 +10,7 @@ namespace SelraNia.USB.Cmds
         /// </summary>
         public CmdStartPendingConfigUpdate()
         {
-            _command = 0x5F;
+            _command = Resources.Constants.BwCmd_StartPendingConfigUpdate;
         }
     }
 }

@@ -15,13 +15,13 @@ namespace SelraNia.USB.Cmds
 
         public CmdWritePendingConfigEthernet()
         {
-            _command = 0x4E;
+            _command = Resources.Constants.BwCmd_WritePendingConfig_Ethernet;
         }
 
 
         public CmdWritePendingConfigEthernet(Config_Ethernet ethernetConfiguration)
         {
-            _command = 0x4E;
+            _command = Resources.Constants.BwCmd_WritePendingConfig_Ethernet;
 
             // Copies into the field, so the command is not affected if the caller later edits its
             // configuration.
@@ -66,13 +66,13 @@ namespace SelraNia.USB.Cmds
 
         public CmdWritePendingConfigJ1939()
         {
-            _command = 0x53;
+            _command = Resources.Constants.BwCmd_WritePendingConfig_J1939;
         }
 
 
         public CmdWritePendingConfigJ1939(Config_J1939 j1939Configuration)
         {
-            _command = 0x53;
+            _command = Resources.Constants.BwCmd_WritePendingConfig_J1939;
 
             // Copies into the field, so later edits by the caller are not sent.
             j1939Configuration.CopyTo(ref _j1939Configuration);

@@ -15,13 +15,13 @@ namespace SelraNia.USB.Cmds
 
         public CmdWritePendingConfigModbus()
         {
-            _command = 0x4F;
+            _command = Resources.Constants.BwCmd_WritePendingConfig_ModbusRtu;
         }
 
 
         public CmdWritePendingConfigModbus(Config_Modbus modbusConfiguration)
         {
-            _command = 0x4F;
+            _command = Resources.Constants.BwCmd_WritePendingConfig_ModbusRtu;
 
             // Copies into the field, so the command is not affected if the caller later edits its
             // configuration.
@@ -67,13 +67,13 @@ namespace SelraNia.USB.Cmds
 
         public CmdWritePendingConfigDeviceNet()
         {
-            _command = 0x54;
+            _command = Resources.Constants.BwCmd_WritePendingConfig_Devicenet;
         }
 
 
         public CmdWritePendingConfigDeviceNet(Config_DeviceNet dnetConfiguration)
         {
-            _command = 0x54;
+            _command = Resources.Constants.BwCmd_WritePendingConfig_Devicenet;
 
             // Copies into the field, so later edits by the caller are not sent.
             dnetConfiguration.CopyTo(ref _dnetConfiguration);
@@ -117,13 +117,13 @@ namespace SelraNia.USB.Cmds
 
         public CmdWritePendingConfigProfinet()
         {
-            _command = 0x50;
+            _command = Resources.Constants.BwCmd_WritePendingConfig_Profinet;
         }
 
 
         public CmdWritePendingConfigProfinet(Config_Profinet profinetConfiguration)
         {
-            _command = 0x50;
+            _command = Resources.Constants.BwCmd_WritePendingConfig_Profinet;
 
             // Copies into the field, so later edits by the caller are not sent.
             profinetConfiguration.CopyTo(ref _profinetConfiguration);
