@@ -72,18 +72,18 @@ namespace SelraNia.USB
             get {
                 // The low 12 bits are the command; the top bit marks an error, for example 0x8123
                 // gives command 0x123 and an error flag.
-                return (ushort)(Convert.ToUInt16(0x0FFF) & _optionsCommand);
+                return (ushort)(Resources.Constants.PacketOption_CommandOnly & _optionsCommand);
             }
         }
         public bool IsErrorPacket
         {
             get {
-                return (0x8000 & _optionsCommand) > 0;
+                return (Resources.Constants.PacketOption_Error & _optionsCommand) > 0;
             }
         }
         public void SetErrorPacketOption()
         {
-            OptionsCommand |= 0x8000;
+            OptionsCommand |= Resources.Constants.PacketOption_Error;
         }
         public ushort PayloadLength
         {
@@ -269,14 +269,14 @@ namespace SelraNia.USB
         {
             get
             {
-                return (ushort)(0x0FFF & _optionsCommand);
+                return (ushort)(Resources.Constants.PacketOption_CommandOnly & _optionsCommand);
             }
         }
         public bool IsErrorPacket
         {
             get
             {
-                if ((0x8000 & _optionsCommand) <= 0)
+                if ((Resources.Constants.PacketOption_Error & _optionsCommand) <= 0)
                     return false;
 
                 return true;
@@ -284,7 +284,7 @@ namespace SelraNia.USB
         }
         public void SetErrorPacketOption()
         {
-            OptionsCommand |= 0x8000;
+            OptionsCommand |= Resources.Constants.PacketOption_Error;
         }
 
         public ushort PayloadLength

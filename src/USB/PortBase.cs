@@ -28,9 +28,9 @@ namespace SelraNia.USB
         { 
             packet.Position = 0;
             encodedStream.Position = 0;
-            encodedStream.WriteByte(0x01);
+            encodedStream.WriteByte(Resources.Constants.StartOfMessageDelimiter);
             Encode(packet, encodedStream);
-            encodedStream.WriteByte(0x04);
+            encodedStream.WriteByte(Resources.Constants.EndOfMessageDelimiter);
         }
         public void Encode(MemoryStream packet, MemoryStream encodedStream)
         {
@@ -41,11 +41,11 @@ namespace SelraNia.USB
                     // The framing bytes and the escape byte itself are sent as 0x1B followed by
                     // the byte XOR 0x20, for example 0x04 becomes 1B 24. This keeps 0x01 and 0x04
                     // from appearing inside the body.
-                    case 0x01:
-                    case 0x04:
-                    case 0x1B:
-                        encodedStream.WriteByte(0x1B);
-                        encodedStream.WriteByte(Convert.ToByte(byteValue ^ 0x20));
+                    case Resources.Constants.StartOfMessageDelimiter:
+                    case Resources.Constants.EndOfMessageDelimiter:
+                    case Resources.Constants.ControlEscape:
+                        encodedStream.WriteByte(Resources.Constants.ControlEscape);
+                        encodedStream.WriteByte(Convert.ToByte(byteValue ^ Resources.Constants.ControlEscapeXOR));
                         break;
                     default:
                         {
@@ -72,14 +72,14 @@ namespace SelraNia.USB
                     if (byteValue == -1)
                         throw new EndOfStreamException();
 
-                    if (byteValue == 0x1B)
+                    if (byteValue == Resources.Constants.ControlEscape)
                     {
                         ct++;
                         byteValue = encodedPacket.ReadByte();
                         if (byteValue == -1)
                             throw new EndOfStreamException();
 
-                        decodedStream.WriteByte(Convert.ToByte(byteValue ^ 0x20));
+                        decodedStream.WriteByte(Convert.ToByte(byteValue ^ Resources.Constants.ControlEscapeXOR));
                     }
                     else
                     {

@@ -30,11 +30,11 @@ namespace SelraNia.USB
 
         protected static ushort _nextTns = 1;
         protected static object _tnsLock = new object();
-        protected static uint _maxPacketSize = 32;
+        protected static uint _maxPacketSize = Resources.Constants.SmallestMaxPacketSize;
 
         protected CommunicationStatus _finalStatus;
         protected int _retriesLeft;
-        protected int _retriesAllowed = 2;
+        protected int _retriesAllowed = Resources.Constants.RetriesAllowed;
         protected BaseUSBCmd _cmd;
         protected MemoryStream _request;
 
@@ -70,9 +70,9 @@ namespace SelraNia.USB
             {
                 // Clamped to 32..0xFFFF: 0x1FFFF becomes 0xFFFF and 10 becomes 32, so the
                 // conversion to ushort cannot overflow.
-                uint temp = value > 0xffff ? 0xffff : value;
+                uint temp = value > Resources.Constants.LargestMaxPacketSize ? Resources.Constants.LargestMaxPacketSize : value;
 
-                _maxPacketSize = Convert.ToUInt16(temp < 32 ? 32 : temp); 
+                _maxPacketSize = Convert.ToUInt16(temp < Resources.Constants.SmallestMaxPacketSize ? Resources.Constants.SmallestMaxPacketSize : temp); 
             }
         }
         //--------------------------------------------------------------------------
@@ -81,7 +81,7 @@ namespace SelraNia.USB
         {
             _cmd = cmd;
             // Goes through the setter so the retry budget starts full.
-            Retries = 2;
+            Retries = Resources.Constants.RetriesAllowed;
         }
 
         /// <summary>

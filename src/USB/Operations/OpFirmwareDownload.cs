@@ -23,14 +23,14 @@ namespace SelraNia.USB.Operations
             _firmwareFilePath = firmwareFilePath;
             // Every transaction of this operation gets 20 s to respond; ProcessTransaction applies
             // its 11 s default only when this is zero.
-            ReadTimeoutMs = 1000 * 20;
+            ReadTimeoutMs = Resources.Constants.ReadTimeoutMs_FirmwareDownload;
         }
 
         public OpFirmwareDownload(string firmwareFilePath, ushort chunkSize)
             : base(chunkSize)
         {
             _firmwareFilePath = firmwareFilePath;
-            ReadTimeoutMs = 1000 * 20;
+            ReadTimeoutMs = Resources.Constants.ReadTimeoutMs_FirmwareDownload;
         }
 
         public override bool PrepareCommands()

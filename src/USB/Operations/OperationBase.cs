@@ -170,13 +170,13 @@ namespace SelraNia.USB.Operations
             if (transaction.ReadTimeoutMs == 0)
             {
                 // Defaults when no timeout was set: 11 s to read, 500 ms to write.
-                transaction.ReadTimeoutMs = 1000 * 11;
+                transaction.ReadTimeoutMs = Resources.Constants.ReadTimeoutMs;
             }
 
             // Check for Transaction/Port specific Write timeout; set to default if none provided
             if (transaction.WriteTimeoutMs == 0)
             {
-                transaction.WriteTimeoutMs = 500;
+                transaction.WriteTimeoutMs = Resources.Constants.WriteTimeoutMs;
             }
 
             // Whether a failed attempt is retried is decided by OnStatusChange, not here.
@@ -209,8 +209,8 @@ namespace SelraNia.USB.Operations
 
                     // Wait for response and capture it into responsePayloadEncodedStream
                     port.ReceiveResponse(
-                        1,
-                        4,
+                        Resources.Constants.StartOfMessageDelimiter,
+                        Resources.Constants.EndOfMessageDelimiter,
                         responsePayloadEncodedStream,
                         transaction.ReadTimeoutMs,
                         ct

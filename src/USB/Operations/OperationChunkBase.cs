@@ -20,7 +20,7 @@ namespace SelraNia.USB.Operations
             int maxChunkSize = (UInt16)WorkspaceManager.Instance.MaxMessageSize - PacketHeader.Length - PacketFooter.Length - (int)ChunkPayloadHeaderSize;
             if (maxChunkSize < 32 || maxChunkSize > UInt16.MaxValue)
             {
-                _chunkSize = 1024;
+                _chunkSize = Resources.Constants.DefaultChunkSize;
             }
             else
             {
