@@ -9,9 +9,9 @@ namespace SelraNia.USB.Cmds
     {
         private byte _setState;
         /// <summary>
-        /// Starts at 0x03 until a valid response overwrites it.
+        /// Starts as RunIdle_NotDetected until a valid response overwrites it.
         /// </summary>
-        private byte _getState = 0x03;
+        private byte _getState = Resources.Constants.RunIdle_NotDetected;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="CmdSetRunIdleState"/> class.
@@ -41,11 +41,12 @@ namespace SelraNia.USB.Cmds
         {
             InitPayloadBuffers();
 
-            // Only 0x00 and 0x01 may be requested; any other value is logged and nothing is sent.
+            // Only RunIdle_Idle and RunIdle_Run may be requested; any other value is logged and
+            // nothing is sent.
             switch (_setState)
             {
-                case 0x00:
-                case 0x01:
+                case Resources.Constants.RunIdle_Idle:
+                case Resources.Constants.RunIdle_Run:
                 {
                     _requestPayload.WriteByte(_setState);
                     return true;
@@ -69,13 +70,14 @@ namespace SelraNia.USB.Cmds
             // false.
             byte state = Convert.ToByte(_responsePayload.ReadByte());
 
-            // The reply may report 0x00 to 0x03, a wider range than the request accepts.
+            // The reply may report any of the four RunIdle_* states, a wider range than the
+            // request accepts.
             switch (state)
             {
-                case 0x00:
-                case 0x01:
-                case 0x02:
-                case 0x03:
+                case Resources.Constants.RunIdle_Idle:
+                case Resources.Constants.RunIdle_Run:
+                case Resources.Constants.RunIdle_Faulted:
+                case Resources.Constants.RunIdle_NotDetected:
                 {
                     GetRunIdleState = state;
                     return true;

@@ -11,9 +11,9 @@ namespace SelraNia.USB.Operations
     {
         private CmdGetRunIdleState _getRunIdleState;
         /// <summary>
-        /// Holds 3 until LoadProperties copies in the value the device reported.
+        /// Holds RunIdle_NotDetected until LoadProperties copies in the value the device reported.
         /// </summary>
-        private Byte _runIdleState = 3;
+        private Byte _runIdleState = Resources.Constants.RunIdle_NotDetected;
 
         public OpGetRunIdleState()
         {

@@ -15,9 +15,9 @@ namespace SelraNia.USB.Operations
 
         private Byte _requestedRunIdleState;
         /// <summary>
-        /// Starts at 3 so a caller can tell no reply has been loaded yet.
+        /// Starts as RunIdle_NotDetected so a caller can tell no reply has been loaded yet.
         /// </summary>
-        private Byte _runIdleState = 3;
+        private Byte _runIdleState = Resources.Constants.RunIdle_NotDetected;
 
         public Byte RequestedRunIdleState
         {
