@@ -51,14 +51,14 @@ namespace SelraNia.USB.Operations
                 MemoryStream compressedStream = CompressFile(_workspaceFilePath);
                 // An empty or oversized compressed image is not sent. A two-byte marker goes in
                 // its place, so the workspace transfer still has data.
-                if (compressedStream.Length == 0 || compressedStream.Length > 16376)
+                if (compressedStream.Length == 0 || compressedStream.Length > Resources.Constants.PendingConfig_MaxWorkspaceFileSize)
                 {
                     EventLog.Instance.Log(GetType().Name + ".PrepareCommands: Workspace file will not be stored on BridgeWay: Compressed size: {0}, Path: \"{1}\""
                         , compressedStream.Length, _workspaceFilePath);
                     compressedStream = new MemoryStream();
                     using (BinaryWriter writer = new BinaryWriter(compressedStream, Encoding.Default, true))
                     {
-                        writer.Write((UInt16)0xDEAD);
+                        writer.Write(Resources.Constants.Config_WorkspaceFileUnused);
                     }
                 }
 

@@ -65,7 +65,7 @@ namespace SelraNia.USB.Operations
                 MemoryStream zippedImage = CompressFile(_workspaceFilePath);
 
                 // do not send workspace with insufficient size.
-                if (zippedImage.Length == 0 || zippedImage.Length > 16376)
+                if (zippedImage.Length == 0 || zippedImage.Length > Resources.Constants.PendingConfig_MaxWorkspaceFileSize)
                 {
                     EventLog.Instance.Log(
                         "OpWritePendingConfigMbusJ1939.PrepareCommands: Workspace file will not be stored "
@@ -77,7 +77,7 @@ namespace SelraNia.USB.Operations
                     {
                         // Two bytes keep the image size non-zero, so the chunk loop below sends at
                         // least one chunk.
-                        writer.Write((ushort)0xDEAD); // Dummy, non-zero length
+                        writer.Write(Resources.Constants.Config_WorkspaceFileUnused); // Dummy, non-zero length
                     }
                 }
 

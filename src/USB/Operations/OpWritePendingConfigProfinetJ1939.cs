@@ -64,7 +64,7 @@ namespace SelraNia.USB.Operations
                 MemoryStream zippedImage = CompressFile(_workspaceFilePath);
 
                 // do not send workspace with insufficient size.
-                if (zippedImage.Length == 0 || zippedImage.Length > 16376)
+                if (zippedImage.Length == 0 || zippedImage.Length > Resources.Constants.PendingConfig_MaxWorkspaceFileSize)
                 {
                     EventLog.Instance.Log(
                         GetType().Name + ".PrepareCommands: Workspace file will not be stored "
@@ -75,7 +75,7 @@ namespace SelraNia.USB.Operations
                     using (BinaryWriter writer = new BinaryWriter(zippedImage, Encoding.Default, true))
                     {
                         // Two bytes keep the image size non-zero, so at least one chunk is sent.
-                        writer.Write((ushort)0xDEAD); // Dummy, non-zero length
+                        writer.Write(Resources.Constants.Config_WorkspaceFileUnused); // Dummy, non-zero length
                     }
                 }
 

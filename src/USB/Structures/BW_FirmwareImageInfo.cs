@@ -26,11 +26,11 @@ namespace SelraNia.USB.Structures
 
         public bool IsExecImage
         {
-            get { return (ImageID == 0xDDE3ECDD); }
+            get { return (ImageID == Resources.Constants.ImageID_Exec); }
         }
 
         public bool IsBootImage {
-            get { return (ImageID == 0xCCB00FCC); }
+            get { return (ImageID == Resources.Constants.ImageID_Boot); }
         }
 
         public bool IsValidModel
@@ -39,17 +39,17 @@ namespace SelraNia.USB.Structures
             {
                 switch (ModelType)
                 {
-                    case 0x0101:
-                    case 0x0102:
-                    case 0x0201:
-                    case 0x0202:
-                    case 0x0301:
-                    case 0x0302:
-                    case 0x0401:
-                    case 0x0402:
-                    case 0x0501:
-                    case 0x0502:
-                    case 0xB0B0:
+                    case Resources.Constants.BwModel_EnetToJ1939:
+                    case Resources.Constants.BwModel_EnetToDeviceNet:
+                    case Resources.Constants.BwModel_ProfinetToJ1939:
+                    case Resources.Constants.BwModel_ProfinetToDeviceNet:
+                    case Resources.Constants.BwModel_RtuToJ1939:
+                    case Resources.Constants.BwModel_RtuToDeviceNet:
+                    case Resources.Constants.BwModel_CCEnetToJ1939:
+                    case Resources.Constants.BwModel_CCEnetToDeviceNet:
+                    case Resources.Constants.BwModel_CCProfinetToJ1939:
+                    case Resources.Constants.BwModel_CCProfinetToDeviceNet:
+                    case Resources.Constants.BwModel_BootloaderOnly:
                         return (true);
                 }
                 return (false);
@@ -84,7 +84,7 @@ namespace SelraNia.USB.Structures
         public void Load(Stream theStream)
         {
             // The descriptor is read from a fixed offset of 512 bytes into the image stream.
-            theStream.Seek(512, System.IO.SeekOrigin.Begin);
+            theStream.Seek(Resources.Constants.FirmwareInfo_Offset, System.IO.SeekOrigin.Begin);
 
             using (BinaryReader reader = new BinaryReader(theStream, System.Text.Encoding.Default, true))
             {

@@ -12,7 +12,7 @@ namespace SelraNia.USB.Structures
     {
         private const int Config_EthernetSize = 92;
 
-        private byte[] _hostname = new byte[65];
+        private byte[] _hostname = new byte[Resources.Constants.HostnameWithTerminatorLength];
 
         public Config_Ethernet()
         {
@@ -56,7 +56,7 @@ namespace SelraNia.USB.Structures
             destination.OutputPointsSize = OutputPointsSize;
             // Always 65 bytes, even if the source array is shorter. A source array longer than 65
             // bytes makes Array.Copy throw.
-            byte[] copy = new byte[65];
+            byte[] copy = new byte[Resources.Constants.HostnameWithTerminatorLength];
             Array.Copy(Hostname, copy, Hostname.Length);
             destination.Hostname = copy;
         }
@@ -82,9 +82,9 @@ namespace SelraNia.USB.Structures
             InputPointsSize = reader.ReadUInt16();
             OutputPointsSize = reader.ReadUInt16();
 
-            byte[] hostname = reader.ReadBytes(65);
+            byte[] hostname = reader.ReadBytes(Resources.Constants.HostnameWithTerminatorLength);
             // A short read leaves the previous host name in place and is only logged.
-            if (hostname.Length == 65)
+            if (hostname.Length == Resources.Constants.HostnameWithTerminatorLength)
             {
                 Hostname = hostname;
             }
@@ -112,7 +112,7 @@ namespace SelraNia.USB.Structures
 
             // HACK: Some older drivers are looking for hostnameArray.length rather than
             // the value defined in the specification which is hostnameArray.length - 1
-            writer.Write(Hostname, 0, 65);
+            writer.Write(Hostname, 0, Resources.Constants.HostnameWithTerminatorLength);
         }
     }
 }

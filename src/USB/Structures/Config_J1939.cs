@@ -44,7 +44,7 @@ namespace SelraNia.USB.Structures
 			// The fixed header is 29 bytes: 8 for DeviceName, four single bytes, 4 for
 			// OfflineTimeout, 1 for the address count, 10 address slots and 2 for the point count.
 			// The block is always sized for 200 points, however many are in use.
-			get { return 29 + (200 * Config_J1939Point.Size); }
+			get { return 29 + (Resources.Constants.J1939_MaxPoints * Config_J1939Point.Size); }
 		}
 
 		//----------------------------------------------------------------------
@@ -61,13 +61,13 @@ namespace SelraNia.USB.Structures
 
 			// At least one address is required; a zero count is rejected along with anything above
 			// 10.
-			if ((networkAddressesCount <= 0) || (networkAddressesCount > 10))
+			if ((networkAddressesCount <= 0) || (networkAddressesCount > Resources.Constants.J1939_MaxNetworkAddresses))
 				throw new System.Exception($"Network address count out of range: {networkAddressesCount}");
 
 
 			// All ten slots are always read so the reader stays aligned for the point count. Only
 			// the first networkAddressesCount are kept.
-			var networkAddresses = reader.ReadBytes(10);
+			var networkAddresses = reader.ReadBytes(Resources.Constants.J1939_MaxNetworkAddresses);
 
 			NetworkAddresses = new List<byte>();
 
@@ -77,7 +77,7 @@ namespace SelraNia.USB.Structures
 			var pointCount = reader.ReadUInt16();
 
 			// Zero points is allowed, unlike addresses.
-			if (pointCount > 200)
+			if (pointCount > Resources.Constants.J1939_MaxPoints)
 				throw new System.Exception($"I/O point count out of range: {pointCount}");
 
 			Points = new List<Config_J1939Point>();
@@ -89,7 +89,7 @@ namespace SelraNia.USB.Structures
 			}
 
 			// Skips the zero padding that PackData writes for the unused point slots.
-			reader.ReadBytes((200 - pointCount) * Config_J1939Point.Size);
+			reader.ReadBytes((Resources.Constants.J1939_MaxPoints - pointCount) * Config_J1939Point.Size);
 		}
 
 		//----------------------------------------------------------------------
@@ -103,18 +103,18 @@ namespace SelraNia.USB.Structures
 			writer.Write(OfflineTimeout);
 
 			// This matches the read rule, so a block that was written can be read back.
-			if ((NetworkAddresses.Count <= 0) || (NetworkAddresses.Count > 10))
+			if ((NetworkAddresses.Count <= 0) || (NetworkAddresses.Count > Resources.Constants.J1939_MaxNetworkAddresses))
 				throw new System.Exception($"{GetType().Name}.PackData: NetworkAddresses.Count out of range: {NetworkAddresses.Count}");
 
 			writer.Write(System.Convert.ToByte(NetworkAddresses.Count));
 
 			var networkAddresses = NetworkAddresses.ToArray();
 			// Unused address slots are written as zeros to keep the slot area at exactly 10 bytes.
-			var networkAddressesPadded = new byte[10];
+			var networkAddressesPadded = new byte[Resources.Constants.J1939_MaxNetworkAddresses];
 			System.Array.Copy(networkAddresses, networkAddressesPadded, networkAddresses.Length);
 			writer.Write(networkAddressesPadded, 0, networkAddressesPadded.Length);
 
-			if (Points.Count > 200)
+			if (Points.Count > Resources.Constants.J1939_MaxPoints)
 				throw new System.Exception($"{GetType().Name}.PackData: Points.Count out of range: {Points.Count}");
 
 			writer.Write(System.Convert.ToUInt16(Points.Count));
@@ -124,7 +124,7 @@ namespace SelraNia.USB.Structures
 
 			// Pads unused point slots with zeros so the block always reaches Size. For example, 3
 			// points leave 197 slots of zero bytes.
-			var fill = new byte[(200 - Points.Count) * Config_J1939Point.Size];
+			var fill = new byte[(Resources.Constants.J1939_MaxPoints - Points.Count) * Config_J1939Point.Size];
 			writer.Write(fill, 0, fill.Length);
 		}
 		#endregion

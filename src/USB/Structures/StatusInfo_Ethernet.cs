@@ -27,7 +27,7 @@ namespace SelraNia.USB.Structures
         /// This array always holds six bytes. The MacAddress setter copies into it and never
         /// replaces it, so its length never changes.
         /// </summary>
-        private byte[] _macAddress = new byte[6];
+        private byte[] _macAddress = new byte[Resources.Constants.MacAddressLength];
         /// <summary>
         /// The sub-blocks are created once and exposed without setters. CopyTo and ExtractData fill
         /// them in place.
@@ -218,9 +218,9 @@ namespace SelraNia.USB.Structures
             {
                 // An array of any other length is ignored with no error, and an unchanged address
                 // raises no change notice. A null value throws on Length.
-                if (value.Length == 6 && !_macAddress.SequenceEqual(value))
+                if (value.Length == Resources.Constants.MacAddressLength && !_macAddress.SequenceEqual(value))
                 {
-                    Array.Copy(value, _macAddress, 6);
+                    Array.Copy(value, _macAddress, Resources.Constants.MacAddressLength);
                     // The notice is raised by hand because the bytes are copied in directly and do
                     // not pass through Set.
                     RaisePropertyChanged("MacAddress");
@@ -286,7 +286,7 @@ namespace SelraNia.USB.Structures
             Speed = reader.ReadByte();
             // Near the end of the stream ReadBytes can return fewer than six bytes. The setter
             // then leaves the previous address in place.
-            MacAddress = reader.ReadBytes(6);
+            MacAddress = reader.ReadBytes(Resources.Constants.MacAddressLength);
             // The sub-blocks follow the header in a fixed order: interface, media, EtherNet/IP,
             // Modbus TCP.
             this.InterfaceStatusInfo.ExtractData(reader);
