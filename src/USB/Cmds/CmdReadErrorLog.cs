@@ -7,7 +7,7 @@ namespace SelraNia.USB.Cmds
     /// </summary>
     public class CmdReadErrorLog : BaseUSBCmd
     {
-        private Read_ErrorLogs _readerrorlogs = new Read_ErrorLogs();
+        private Read_ErrorLogs _errorLogs = new Read_ErrorLogs();
 
         public CmdReadErrorLog() : base()
         {
@@ -17,14 +17,14 @@ namespace SelraNia.USB.Cmds
 
         public ushort ErrorLogsLength
         {
-            get { return _readerrorlogs.ErrorLogsLength; }
-            set { _readerrorlogs.ErrorLogsLength = value; }
+            get { return _errorLogs.ErrorLogsLength; }
+            set { _errorLogs.ErrorLogsLength = value; }
         }
 
         public char[] ErrorLog
         {
-            get { return _readerrorlogs.ErrorLog; }
-            set { _readerrorlogs.ErrorLog = value; }
+            get { return _errorLogs.ErrorLog; }
+            set { _errorLogs.ErrorLog = value; }
         }
 
         public override bool PreparePayload()
@@ -41,7 +41,7 @@ namespace SelraNia.USB.Cmds
             _responsePayload.Position = 0;
 
             // A reported log length above 700 is rejected even when parsing succeeds.
-            if (_readerrorlogs.Load(_responsePayload) && _readerrorlogs.ErrorLogsLength <= 700)
+            if (_errorLogs.Load(_responsePayload) && _errorLogs.ErrorLogsLength <= 700)
             {
                 return true;
             }

@@ -10,22 +10,22 @@ namespace SelraNia.USB.Operations
     /// </summary>
     class OpReadErrorLogs : OperationBase
     {
-        private CmdReadErrorLog _errorlogCmd;
-        private Read_ErrorLogs _errorlogsinfo = new Read_ErrorLogs();
+        private CmdReadErrorLog _errorLogCmd;
+        private Read_ErrorLogs _errorLogsInfo = new Read_ErrorLogs();
 
 
         public OpReadErrorLogs() { }
 
         public UInt16 ErrorLogsLength
         {
-            get { return _errorlogsinfo.ErrorLogsLength; }
-            set { _errorlogsinfo.ErrorLogsLength = value; }
+            get { return _errorLogsInfo.ErrorLogsLength; }
+            set { _errorLogsInfo.ErrorLogsLength = value; }
         }
 
         public char[] ErrorLog
         {
-            get { return _errorlogsinfo.ErrorLog; }
-            set { _errorlogsinfo.ErrorLog = value; }
+            get { return _errorLogsInfo.ErrorLog; }
+            set { _errorLogsInfo.ErrorLog = value; }
         }
 
         /// <summary>
@@ -35,12 +35,12 @@ namespace SelraNia.USB.Operations
         {
             _commands = new List<BaseUSBCmd>();
             
-                _errorlogCmd = new CmdReadErrorLog();
-                if (!_errorlogCmd.PreparePayload())
+                _errorLogCmd = new CmdReadErrorLog();
+                if (!_errorLogCmd.PreparePayload())
                 {
                     return false;
                 }
-                _commands.Add(_errorlogCmd);
+                _commands.Add(_errorLogCmd);
 
                 return true;
             
@@ -48,10 +48,10 @@ namespace SelraNia.USB.Operations
 
         public override void LoadProperties()
         {
-            _errorlogsinfo.ErrorLogsLength = _errorlogCmd.ErrorLogsLength;
+            _errorLogsInfo.ErrorLogsLength = _errorLogCmd.ErrorLogsLength;
             // The array is assigned by reference, not copied, so the command and this operation
             // share it.
-            _errorlogsinfo.ErrorLog = _errorlogCmd.ErrorLog;
+            _errorLogsInfo.ErrorLog = _errorLogCmd.ErrorLog;
         }
     }
 }

@@ -69,17 +69,17 @@ namespace SelraNia.USB.Operations
                 _commands.Add(startWorkspaceCommand);
 
                 // Send the workspace file in as many chunks as required
-                bool returnValue;
+                bool chunkSourceFaulted;
                 byte[] chunk = new byte[_chunkSize];
                 // Rewind the stream so chunking starts at the first byte.
                 compressedStream.Position = 0;
                 ushort chunkId = 0;
                 while (true)
                 {
-                    UInt16 bytesRead = ChunkStream(compressedStream, chunk, out returnValue);
+                    UInt16 bytesRead = ChunkStream(compressedStream, chunk, out chunkSourceFaulted);
 
-                    // ChunkStream reports an error through returnValue being true.
-                    if (returnValue == true)
+                    // ChunkStream reports an error through chunkSourceFaulted being true.
+                    if (chunkSourceFaulted == true)
                     {
                         return false;
                     }
