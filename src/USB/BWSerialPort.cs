@@ -105,10 +105,10 @@ namespace SelraNia.USB
                 System.IO.Stream serialStream = null;
                 // Reaches SerialPort's private stream so it can be shut down by hand before
                 // Dispose; if the field is not found this step is skipped and only Dispose runs.
-                FieldInfo stream = typeof(System.IO.Ports.SerialPort).GetField("internalSerialStream", BindingFlags.Instance | BindingFlags.NonPublic);
-                if (stream != null)
+                FieldInfo streamField = typeof(System.IO.Ports.SerialPort).GetField("internalSerialStream", BindingFlags.Instance | BindingFlags.NonPublic);
+                if (streamField != null)
                 {
-                    serialStream = (System.IO.Stream)stream.GetValue(_serialPort);
+                    serialStream = (System.IO.Stream)streamField.GetValue(_serialPort);
                     try
                     {
                         // This bypasses the serial port issues in .net 4.0 and related to the 

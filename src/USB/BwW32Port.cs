@@ -137,16 +137,16 @@ namespace SelraNia.USB
                 Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
             }
 
-            COMMTIMEOUTS ct = new COMMTIMEOUTS();
+            COMMTIMEOUTS timeouts = new COMMTIMEOUTS();
             // With interval and multiplier at 0, a ReadFile returns after at most 500 ms with
             // whatever arrived, possibly 0 bytes.
-            ct.ReadIntervalTimeout = 0;
-            ct.ReadTotalTimeoutMultiplier = 0;
-            ct.ReadTotalTimeoutConstant = DefaultReadTimeout;
-            ct.WriteTotalTimeoutMultiplier = 0;
-            ct.WriteTotalTimeoutConstant = DefaultReadTimeout;
+            timeouts.ReadIntervalTimeout = 0;
+            timeouts.ReadTotalTimeoutMultiplier = 0;
+            timeouts.ReadTotalTimeoutConstant = DefaultReadTimeout;
+            timeouts.WriteTotalTimeoutMultiplier = 0;
+            timeouts.WriteTotalTimeoutConstant = DefaultReadTimeout;
 
-            if (!SetCommTimeouts(_portHandle, ref ct))
+            if (!SetCommTimeouts(_portHandle, ref timeouts))
             {
                 Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
             }

@@ -65,8 +65,8 @@ namespace SelraNia.USB
             try
             {
                 // The loop is bounded by Length, but the escape step moves two bytes per pass, so
-                // ct is advanced inside the loop as well.
-                for (int ct = 0; ct < encodedPacket.Length; ct++)
+                // bytesRead is advanced inside the loop as well.
+                for (int bytesRead = 0; bytesRead < encodedPacket.Length; bytesRead++)
                 {
                     int byteValue = encodedPacket.ReadByte();
                     if (byteValue == -1)
@@ -74,7 +74,7 @@ namespace SelraNia.USB
 
                     if (byteValue == Resources.Constants.ControlEscape)
                     {
-                        ct++;
+                        bytesRead++;
                         byteValue = encodedPacket.ReadByte();
                         if (byteValue == -1)
                             throw new EndOfStreamException();

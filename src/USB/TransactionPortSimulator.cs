@@ -11,7 +11,7 @@ namespace SelraNia.USB
 
     public class TransactionPortSimulator : PortBase
     {
-        private string _defaultPort;
+        private string _currentPort;
         private ConcurrentQueue<Tuple<MemoryStream, int>> _responses = new ConcurrentQueue<Tuple<MemoryStream, int>>();
         private Dictionary<string, SimulatedPort> _simulatedPorts = new Dictionary<string, SimulatedPort>();
         private const string PortNameFormat = "COM{0}";
@@ -46,9 +46,9 @@ namespace SelraNia.USB
         public override void Open(string portName)
         {
             // Upper-cased because the port keys are built as "COM1" and so on.
-            _defaultPort = portName.ToUpper();
+            _currentPort = portName.ToUpper();
 
-            PortName = _defaultPort;
+            PortName = _currentPort;
 
             Open();
         }
@@ -60,19 +60,19 @@ namespace SelraNia.USB
                 _logger(PortName, "SimOpen", null);
             }
 
-            if (_simulatedPorts.ContainsKey(_defaultPort) == false)
+            if (_simulatedPorts.ContainsKey(_currentPort) == false)
             {
                 throw new ArgumentException();
             }
 
-            if (_simulatedPorts[_defaultPort].State == SimulatedPort.PortState.Open)
+            if (_simulatedPorts[_currentPort].State == SimulatedPort.PortState.Open)
             {
                 // Opening a port that is already open throws the same exception type as a real
                 // port in use.
                 throw new UnauthorizedAccessException();
             }
 
-            _simulatedPorts[_defaultPort].State = SimulatedPort.PortState.Open;
+            _simulatedPorts[_currentPort].State = SimulatedPort.PortState.Open;
         }
 
         public override void Close()
@@ -82,12 +82,12 @@ namespace SelraNia.USB
                 _logger(PortName, "SimClose", null);
             }
 
-            if (_simulatedPorts.ContainsKey(_defaultPort) == false)
+            if (_simulatedPorts.ContainsKey(_currentPort) == false)
             {
                 throw new ArgumentException();
             }
 
-            _simulatedPorts[_defaultPort].State = SimulatedPort.PortState.Closed;
+            _simulatedPorts[_currentPort].State = SimulatedPort.PortState.Closed;
         }
 
         public override void ClearTransmitReceiveBuffers()
@@ -104,7 +104,7 @@ namespace SelraNia.USB
         {
             ct.ThrowIfCancellationRequested();
 
-            if (_simulatedPorts.ContainsKey(_defaultPort) == false)
+            if (_simulatedPorts.ContainsKey(_currentPort) == false)
             {
                 throw new InvalidOperationException();
             }
@@ -114,7 +114,7 @@ namespace SelraNia.USB
                 _logger(PortName, "SimReq", encodedRequest.ToArray());
             }
 
-            var port = _simulatedPorts[_defaultPort];
+            var port = _simulatedPorts[_currentPort];
 
             if (port.State == SimulatedPort.PortState.Closed)
             {
