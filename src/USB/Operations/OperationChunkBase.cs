@@ -17,7 +17,7 @@ namespace SelraNia.USB.Operations
         {
             // Largest chunk that fits in one message after the packet header, packet footer and
             // 4-byte chunk payload header; results outside 32 to 65535 fall back to 1024.
-            int maxChunkSize = (UInt16)WorkspaceManager.Instance.MaxMessageSize - PacketHeader.Length - PacketFooter.Length - (int)ChunkPayloadHeaderSize;
+            int maxChunkSize = (UInt16)WorkspaceManager.Instance.MaxMessageSize - PacketHeader.Length - PacketFooter.Length - ChunkPayloadHeaderSize;
             if (maxChunkSize < 32 || maxChunkSize > UInt16.MaxValue)
             {
                 _chunkSize = Resources.Constants.DefaultChunkSize;
@@ -53,7 +53,7 @@ namespace SelraNia.USB.Operations
 
             try
             {
-                bytesRead = Convert.ToUInt16(source.Read(chunk, 0, (int)_chunkSize));
+                bytesRead = Convert.ToUInt16(source.Read(chunk, 0, _chunkSize));
             }
             catch (EndOfStreamException)    { }
             catch (Exception ex)
