@@ -51,14 +51,14 @@ namespace SelraNia.USB.Operations
                 MemoryStream compressedStream = CompressFile(_workspaceFilePath);
                 // An empty or oversized compressed image is not sent. A two-byte marker goes in
                 // its place, so the workspace transfer still has data.
-                if (compressedStream.Length == 0 || compressedStream.Length > 16376)
+                if (compressedStream.Length == 0 || compressedStream.Length > Resources.Constants.PendingConfig_MaxWorkspaceFileSize)
                 {
                     EventLog.Instance.Log(GetType().Name + ".PrepareCommands: Workspace file will not be stored on BridgeWay: Compressed size: {0}, Path: \"{1}\""
                         , compressedStream.Length, _workspaceFilePath);
                     compressedStream = new MemoryStream();
                     using (BinaryWriter writer = new BinaryWriter(compressedStream, Encoding.Default, true))
                     {
-                        writer.Write((UInt16)0xDEAD);
+                        writer.Write(Resources.Constants.Config_WorkspaceFileUnused);
                     }
                 }
 
@@ -69,17 +69,17 @@ namespace SelraNia.USB.Operations
                 _commands.Add(startWorkspaceCommand);
 
                 // Send the workspace file in as many chunks as required
-                bool returnValue;
+                bool chunkSourceFaulted;
                 byte[] chunk = new byte[_chunkSize];
                 // Rewind the stream so chunking starts at the first byte.
                 compressedStream.Position = 0;
                 ushort chunkId = 0;
                 while (true)
                 {
-                    UInt16 bytesRead = ChunkStream(compressedStream, chunk, out returnValue);
+                    UInt16 bytesRead = ChunkStream(compressedStream, chunk, out chunkSourceFaulted);
 
-                    // ChunkStream reports an error through returnValue being true.
-                    if (returnValue == true)
+                    // ChunkStream reports an error through chunkSourceFaulted being true.
+                    if (chunkSourceFaulted == true)
                     {
                         return false;
                     }
