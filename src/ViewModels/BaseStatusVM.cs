@@ -63,7 +63,7 @@ namespace SelraNia.ViewModels
         //
         // Firmware/run-idle state
         //
-        private byte _runIdleState = (byte) Constants.RunIdle_NotDetected;
+        private byte _runIdleState = Constants.RunIdle_NotDetected;
         private ushort _bootRevision;
         private ushort _execRevision;
         private byte _bridgewayFaultCode;
@@ -155,7 +155,7 @@ namespace SelraNia.ViewModels
             _updateTimer.Elapsed += CallUpdateStatus;
             // Overrides the int.MaxValue set in the field initializer; AutoReset is false, so this
             // is the delay before each pass, not a fixed period.
-            _updateTimer.Interval = 2000;
+            _updateTimer.Interval = Constants.StatusUpdateInterval;
         }
 
         public async void UpdateStatus()
@@ -283,16 +283,16 @@ namespace SelraNia.ViewModels
                 // instead of throwing.
                 switch (RunIdleState)
                 {
-                    case (byte) Constants.RunIdle_Idle:
+                    case Constants.RunIdle_Idle:
                         return "Idle";
 
-                    case (byte) Constants.RunIdle_Run:
+                    case Constants.RunIdle_Run:
                         return "Running";
 
-                    case (byte) Constants.RunIdle_Faulted:
+                    case Constants.RunIdle_Faulted:
                         return "Faulted";
 
-                    case (byte) Constants.RunIdle_NotDetected:
+                    case Constants.RunIdle_NotDetected:
                         return "Not detected";
 
                     default:

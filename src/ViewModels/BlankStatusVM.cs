@@ -28,7 +28,7 @@ namespace SelraNia.ViewModels
         {
             // Initialize the timer.
             _updateTimer.Elapsed += CallConnectToBridgeWay;
-            _updateTimer.Interval = 2000;
+            _updateTimer.Interval = StatusUpdateInterval;
         }
 
         public void CallConnectToBridgeWay(Object sender, ElapsedEventArgs e)
