@@ -403,10 +403,10 @@ namespace SelraNia.ViewModels
             }
         }
 
-        private string ClientStatusToDescription(ClientStatusEnum serverStatus)
+        private string ClientStatusToDescription(ClientStatusEnum clientStatus)
         {
             return Utility.GetCodeDescription(Constants.ClientStatusDescriptions,
-                                              serverStatus);
+                                              clientStatus);
         }
 
         [System.ComponentModel.Description("Current state of the J1939 interface.")]
