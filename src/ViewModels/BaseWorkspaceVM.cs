@@ -208,7 +208,7 @@ namespace SelraNia.ViewModels
         /// <summary>
         /// 0xFFFF is the value reported until a subclass sets a model.
         /// </summary>
-        protected ushort _bwayModel = 0xFFFF;
+        protected ushort _bwayModel = BwModel_Uninitialized;
 
         public ushort BridgeWayModel
         {

@@ -18,7 +18,7 @@ namespace SelraNia.ViewModels
         
         private BwBootloaderOnlyWorkspaceVM()
         {
-            _bwayModel = 45232;
+            _bwayModel = Resources.Constants.BwModel_BootloaderOnly;
 
             _statusVM = new BootloaderStatusVM();
             

@@ -27,7 +27,7 @@ namespace SelraNia.ViewModels
         /// </summary>
         private BwEnetToDnetWorkspaceVM()
         {
-            _bwayModel = 258;
+            _bwayModel = Resources.Constants.BwModel_EnetToDeviceNet;
 
             // underlying data model storage
             _bridgeWay = new BwEthernetToDeviceNet();

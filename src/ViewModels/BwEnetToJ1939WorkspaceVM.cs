@@ -24,7 +24,7 @@ namespace SelraNia.ViewModels
         /// </summary>
         private BwEnetToJ1939WorkspaceVM()
         {
-            _bwayModel = 257;
+            _bwayModel = Resources.Constants.BwModel_EnetToJ1939;
             
             // underlying data model storage
             _bridgeWay = new BwEthernetToJ1939();

@@ -23,7 +23,7 @@ namespace SelraNia.ViewModels
         /// </summary>
         private BwMbusToJ1939WorkspaceVM()
         {
-            _bwayModel = 769;
+            _bwayModel = Resources.Constants.BwModel_RtuToJ1939;
 
             // underlying data model storage
             _bridgeWay = new BwModbusToJ1939();

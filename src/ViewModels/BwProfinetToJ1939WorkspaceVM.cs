@@ -27,7 +27,7 @@ namespace SelraNia.ViewModels
         /// </summary>
         private BwProfinetToJ1939WorkspaceVM()
         {
-            _bwayModel = 513;
+            _bwayModel = Resources.Constants.BwModel_ProfinetToJ1939;
 
             // underlying data model storage
             _bridgeWay = new BwProfinetToJ1939();
