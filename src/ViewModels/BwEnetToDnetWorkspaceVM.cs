@@ -142,13 +142,13 @@ namespace SelraNia.ViewModels
         /// </summary>
         public override OperationBase WritePendingConfig(string workspacePath)
         {
-            var _bridgeWay = (BwEthernetToDeviceNet)this._bridgeWay;
+            var bridgeWay = (BwEthernetToDeviceNet)_bridgeWay;
 
             Config_Ethernet serverConfig = new Config_Ethernet();
-            _bridgeWay.ServerInterface.SaveToStructure(ref serverConfig);
+            bridgeWay.ServerInterface.SaveToStructure(ref serverConfig);
 
             Config_DeviceNet clientConfig = new Config_DeviceNet();
-            _bridgeWay.ClientInterface.SaveToStructure(ref clientConfig);
+            bridgeWay.ClientInterface.SaveToStructure(ref clientConfig);
 
             var op = new OpWritePendingConfigEnetDnet(serverConfig, clientConfig, workspacePath);
             // Null is returned when the commands cannot be prepared, so callers must check before

@@ -159,13 +159,13 @@ namespace SelraNia.ViewModels
         /// </summary>
         public override OperationBase WritePendingConfig(string workspacePath)
         {
-            var _bridgeWay = (BwEthernetToJ1939)this._bridgeWay;
+            var bridgeWay = (BwEthernetToJ1939)_bridgeWay;
 
             Config_Ethernet serverConfig = new Config_Ethernet();
-            _bridgeWay.ServerInterface.SaveToStructure(ref serverConfig);
+            bridgeWay.ServerInterface.SaveToStructure(ref serverConfig);
 
             Config_J1939 clientConfig = new Config_J1939();
-            _bridgeWay.ClientInterface.SaveToStructure(ref clientConfig);
+            bridgeWay.ClientInterface.SaveToStructure(ref clientConfig);
 
             var op = new OpWritePendingConfigEnetJ1939(serverConfig, clientConfig, workspacePath);
             // Null means the commands could not be prepared, and callers must check for it.

@@ -119,13 +119,13 @@ namespace SelraNia.ViewModels
         /// </summary>
         public override OperationBase WritePendingConfig(string workspacePath)
         {
-            var _bridgeWay = (BwProfinetToJ1939)this._bridgeWay;
+            var bridgeWay = (BwProfinetToJ1939)_bridgeWay;
 
             Config_Profinet serverConfig = new Config_Profinet();
-            _bridgeWay.ServerInterface.SaveToStructure(ref serverConfig);
+            bridgeWay.ServerInterface.SaveToStructure(ref serverConfig);
 
             Config_J1939 clientConfig = new Config_J1939();
-            _bridgeWay.ClientInterface.SaveToStructure(ref clientConfig);
+            bridgeWay.ClientInterface.SaveToStructure(ref clientConfig);
 
             var op = new OpWritePendingConfigProfinetJ1939(serverConfig, clientConfig, workspacePath);
             // Null means the commands could not be prepared, and callers must check for it.
