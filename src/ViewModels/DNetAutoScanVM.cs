@@ -12,6 +12,7 @@ using SelraNia.USB.Structures;
 using SelraNia.USB.Operations;
 using SelraNia.Models;
 using static SelraNia.USB.Transaction;
+using static SelraNia.Resources.Constants;
 
 namespace SelraNia.ViewModels
 {
@@ -43,22 +44,22 @@ namespace SelraNia.ViewModels
 
                 if (isGlobalValidation || propertyName == "AutoScanTime")
                 {
-                    if (AutoScanTime < 15 || AutoScanTime > 255)
+                    if (AutoScanTime < DeviceNet_MinAutoScanTimeout || AutoScanTime > DeviceNet_MaxAutoScanTimeout)
                     {
                         errors.Append(String.Format("Autoscan time must be between {0} and {1}.{2}", 
-                                                    (byte)15, 
-                                                    (byte)255,
+                                                    DeviceNet_MinAutoScanTimeout, 
+                                                    DeviceNet_MaxAutoScanTimeout,
                                                     errorDelimiter));
                     }
                 }
 
                 if (isGlobalValidation || propertyName == "IOBytesPerSlave")
                 {
-                    if (IOBytesPerSlave < 1 || IOBytesPerSlave > 255)
+                    if (IOBytesPerSlave < DeviceNet_MinIoBytesPerSlave || IOBytesPerSlave > DeviceNet_MaxIoBytesPerSlave)
                     {
                         errors.Append(String.Format("I/O Bytes Per Slave must be between {0} and {1}.{2}",
-                                                    (byte)1,
-                                                    (byte)255,
+                                                    DeviceNet_MinIoBytesPerSlave,
+                                                    DeviceNet_MaxIoBytesPerSlave,
                                                     errorDelimiter));
                     }
                 }
@@ -139,7 +140,7 @@ namespace SelraNia.ViewModels
                     {
                         // 10 is the only code that marks the gateway as scanning. Every other
                         // code, including 0, clears IsScanning.
-                        if (newVal == 10)
+                        if (newVal == (byte)DeviceNetErrorNum.DeviceNetError_AutoScanInProgress)
                         {
                             IsScanning = true;
                         }
@@ -339,18 +340,18 @@ namespace SelraNia.ViewModels
         {
             // Code 10 means a scan is running. Per-node bytes of 100 and 101 pass through in the
             // order of SlaveStatus, and any other value shows as 0.
-            if (this._clientErrorCode == 10)
+            if (this._clientErrorCode == (byte)DeviceNetErrorNum.DeviceNetError_AutoScanInProgress)
             {
                 int i = 0;
                 foreach (byte status in this._autoScanStatus.SlaveStatus)
                 {
-                    if (status == 101)
+                    if (status == (byte)DeviceNetNodeStatus.DnNodeStatus_AutoScan_Configured)
                     {
-                        this._displayStatus[i] = 101;
+                        this._displayStatus[i] = (byte)DeviceNetNodeStatus.DnNodeStatus_AutoScan_Configured;
                     }
-                    else if (status == 100)
+                    else if (status == (byte)DeviceNetNodeStatus.DnNodeStatus_AutoScan_Discovered)
                     {
-                        this._displayStatus[i] = 100;
+                        this._displayStatus[i] = (byte)DeviceNetNodeStatus.DnNodeStatus_AutoScan_Discovered;
                     }
                     else
                     {
@@ -371,7 +372,7 @@ namespace SelraNia.ViewModels
                 {
                     if ((bool)bit)
                     {
-                        this._displayStatus[i] = 101;
+                        this._displayStatus[i] = (byte)DeviceNetNodeStatus.DnNodeStatus_AutoScan_Configured;
                     }
                     else
                     {
@@ -483,12 +484,12 @@ namespace SelraNia.ViewModels
         private bool _isScanning;
         private readonly RelayCommand _startScanningCommand;
         private readonly RelayCommand _stopScanningCommand;
-        private int _autoscanTime = 15;
-        private int _ioBytesPerSlave = 5;
+        private int _autoscanTime = DeviceNet_DefaultAutoScanTimeout;
+        private int _ioBytesPerSlave = Devicenet_DefaultIoBytesPerSlave;
 
         private String _statusText = String.Empty;
 
-        private byte[] _displayStatus = new byte[64];
+        private byte[] _displayStatus = new byte[DeviceNet_MaxNodes];
         private StatusInfo_DeviceNet _autoScanStatus = new StatusInfo_DeviceNet();
 
         /// <summary>
