@@ -44,7 +44,7 @@ namespace SelraNia.ViewModels
 
         public DeviceNet DeviceNetConfig { get; internal set; }
 
-        [System.ComponentModel.DataAnnotations.Range(0, 63, ErrorMessage = _errorMacAddress)]
+        [System.ComponentModel.DataAnnotations.Range(Resources.Constants.DeviceNet_MinMacAddress, Resources.Constants.DeviceNet_MaxMacAddress, ErrorMessage = _errorMacAddress)]
         [System.ComponentModel.DataAnnotations.Display(Name = "MAC Address")]
         [ViewModels.ValidateOnPropertyChanged]
         public byte MacAddress
@@ -70,9 +70,9 @@ namespace SelraNia.ViewModels
             {
                 switch (DeviceNetConfig.BaudRate)
                 {
-                    case 0:
+                    case DeviceNet.BaudRate_125K:
                         return 0;
-                    case 2:
+                    case DeviceNet.BaudRate_500K:
                         return 2;
                     default:
                         return 1;
@@ -84,13 +84,13 @@ namespace SelraNia.ViewModels
                 switch (value)
                 {
                     case 0:
-                        newValue = 0;
+                        newValue = DeviceNet.BaudRate_125K;
                         break;
                     case 2:
-                        newValue = 2;
+                        newValue = DeviceNet.BaudRate_500K;
                         break;
                     default:
-                        newValue = 1;
+                        newValue = DeviceNet.BaudRate_250K;
                         break;
                 }
 
@@ -130,13 +130,13 @@ namespace SelraNia.ViewModels
         {
             get
             {
-                if (DeviceNetConfig.InputSafeState == 1)
+                if (DeviceNetConfig.InputSafeState == DeviceNet.InputSafeState_ZeroData)
                     return 1;
-                else if (DeviceNetConfig.InputSafeState == 2)
+                else if (DeviceNetConfig.InputSafeState == DeviceNet.InputSafeState_NegativeOne)
                     return 2;
                 else
                 {
-                    DeviceNetConfig.InputSafeState = 0;
+                    DeviceNetConfig.InputSafeState = DeviceNet.InputSafeState_RetainLastState;
                     return 0;
                 }
             }
@@ -144,11 +144,11 @@ namespace SelraNia.ViewModels
             {
                 byte newValue;
                 if (value == 1)
-                    newValue = 1;
+                    newValue = DeviceNet.InputSafeState_ZeroData;
                 else if (value == 2)
-                    newValue = 2;
+                    newValue = DeviceNet.InputSafeState_NegativeOne;
                 else
-                    newValue = 0;
+                    newValue = DeviceNet.InputSafeState_RetainLastState;
 
                 Mvvm.ObservableObject.PropertyChangedCallback<byte> action = (oldVal, newVal) => { DeviceNetConfig.InputSafeState = newVal; IsChanged = true; };
                 byte current = DeviceNetConfig.InputSafeState;

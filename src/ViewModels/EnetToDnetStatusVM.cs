@@ -28,8 +28,8 @@ namespace SelraNia.ViewModels
         /// <summary>
         /// One entry per DeviceNet node address, 0 to 63.
         /// </summary>
-        private bool[] _slaveActive = new bool[64];
-        private byte[] _slaveStatus = new byte[64];
+        private bool[] _slaveActive = new bool[Constants.DeviceNet_MaxNodes];
+        private byte[] _slaveStatus = new byte[Constants.DeviceNet_MaxNodes];
 
 
 		private PropertyCollection<EnetToDnetStatusVM> _bridgewayProps;
@@ -328,7 +328,7 @@ namespace SelraNia.ViewModels
                     var bits = new BitArray(_dnetStatusInfo.ActiveSlaves);
                     // A new array each poll lets the SlaveActive setter compare old and new values
                     // and raise a change only when they differ.
-                    var values = new bool[64];
+                    var values = new bool[Constants.DeviceNet_MaxNodes];
                     // CopyTo throws if the mask holds more than 64 bits; fewer bits leave the
                     // higher nodes false.
                     bits.CopyTo(values, 0);
