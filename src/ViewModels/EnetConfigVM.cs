@@ -150,9 +150,9 @@ namespace SelraNia.ViewModels
             {
                 switch (EthernetConfig.Speed)
                 {
-                    case 10:
+                    case Ethernet.SpeedTenMbps:
                         return 2;
-                    case 100:
+                    case Ethernet.SpeedHundredMbps:
                         return 1;
                     default:
                         return 0;
@@ -164,15 +164,15 @@ namespace SelraNia.ViewModels
                 switch (value)
                 {
                     case 1:
-                        newValue = 100;
+                        newValue = Ethernet.SpeedHundredMbps;
                         break;
 
                     case 2:
-                        newValue = 10;
+                        newValue = Ethernet.SpeedTenMbps;
                         break;
 
                     default:
-                        newValue = 0;
+                        newValue = Ethernet.SpeedAuto;
                         break;
                 }
 
@@ -192,9 +192,9 @@ namespace SelraNia.ViewModels
             {
                 switch (EthernetConfig.Duplex)
                 {
-                    case 15:
+                    case Ethernet.DuplexHalf:
                         return 2;
-                    case 255:
+                    case Ethernet.DuplexFull:
                         return 1;
                     default:
                         return 0;
@@ -206,15 +206,15 @@ namespace SelraNia.ViewModels
                 switch (value)
                 {
                     case 1:
-                        newValue = 255;
+                        newValue = Ethernet.DuplexFull;
                         break;
 
                     case 2:
-                        newValue = 15;
+                        newValue = Ethernet.DuplexHalf;
                         break;
 
                     default:
-                        newValue = 0;
+                        newValue = Ethernet.DuplexAuto;
                         break;
                 }
 
@@ -227,7 +227,7 @@ namespace SelraNia.ViewModels
         /// <summary>
         /// Any timeout of 1 or more passes. The upper bound in the message is int.MaxValue.
         /// </summary>
-        [System.ComponentModel.DataAnnotations.Range(1, int.MaxValue, ErrorMessage = _errorModbusTcpTimeout)]
+        [System.ComponentModel.DataAnnotations.Range(Resources.Constants.Ethernet_MinModbusTimeout, Resources.Constants.Ethernet_MaxModbusTimeout, ErrorMessage = _errorModbusTcpTimeout)]
         [System.ComponentModel.DataAnnotations.Required(ErrorMessage = "{0} required.")]
         [System.ComponentModel.DataAnnotations.Display(Name = "Modbus TCP Timeout")]
         [ViewModels.ValidateOnPropertyChanged]
@@ -328,13 +328,13 @@ namespace SelraNia.ViewModels
         {
             EnetConfigVM vm = validationContext.ObjectInstance as EnetConfigVM;
 
-            ushort minInputSize = 4;
-            ushort maxInputSize = 500;
+            ushort minInputSize = Resources.Constants.MinInputTable_EIP;
+            ushort maxInputSize = Resources.Constants.MaxInputTable_EIP;
 
             if (vm.IsModbusTCP && (!vm.IsEthernetIP && !vm.HasDeviceNetClient) )
             {
-                minInputSize = 4;
-                maxInputSize = 2048;
+                minInputSize = Resources.Constants.MinInputTable_ModbusTCP;
+                maxInputSize = Resources.Constants.MaxInputTable_ModbusTCP;
             }
 
             // Reads the current property rather than the value argument. Both hold the same value
@@ -368,13 +368,13 @@ namespace SelraNia.ViewModels
         public static System.ComponentModel.DataAnnotations.ValidationResult ValidateOutputPointsSize(object value, System.ComponentModel.DataAnnotations.ValidationContext validationContext)
         {
             EnetConfigVM vm = validationContext.ObjectInstance as EnetConfigVM;
-            ushort minOutputSize = 4;
-            ushort maxOutputSize = 496;
+            ushort minOutputSize = Resources.Constants.MinOutputTable_EIP;
+            ushort maxOutputSize = Resources.Constants.MaxOutputTable_EIP;
 
             if (vm.IsModbusTCP && (!vm.IsEthernetIP && !vm.HasDeviceNetClient) )
             {
-                minOutputSize = 4;
-                maxOutputSize = 2048;
+                minOutputSize = Resources.Constants.MinOutputTable_ModbusTCP;
+                maxOutputSize = Resources.Constants.MaxOutputTable_ModbusTCP;
             }
 
             if (vm.OutputPointsSize < minOutputSize || vm.OutputPointsSize > maxOutputSize)
