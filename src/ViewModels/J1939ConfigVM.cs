@@ -53,7 +53,7 @@ namespace SelraNia.ViewModels
         {
             J1939Config = j1939;
             // Limits the number of network addresses the address dialog accepts.
-            _maxNetworkAddresses = 10;
+            _maxNetworkAddresses = Resources.Constants.J1939_MaxNetworkAddresses;
             _inputsView.CurrentVM = this;
             _outputsView.CurrentVM = this;
 
@@ -155,10 +155,10 @@ namespace SelraNia.ViewModels
         /// <summary>
         /// This limit applies to the combined total of inputs and outputs.
         /// </summary>
-        public int MaximumPoints { get { return 200; } }
+        public int MaximumPoints { get { return Resources.Constants.J1939_MaxPoints; } }
 
-        public int MaximumInputPgns { get { return 120; } }
-        public int MaximumOutputPgns { get { return 100; } }
+        public int MaximumInputPgns { get { return Resources.Constants.J1939_MaxInputs; } }
+        public int MaximumOutputPgns { get { return Resources.Constants.J1939_MaxOutputs; } }
 
 
         #region General properties
@@ -185,9 +185,9 @@ namespace SelraNia.ViewModels
                 // any other value, including 250, gives 1.
                 switch (J1939Config.BaudRate)
                 {
-                    case 125:
+                    case J1939.BaudRate125K:
                         return 2;
-                    case 500:
+                    case J1939.BaudRate500K:
                         return 0;
                     default:
                         return 1;
@@ -203,16 +203,16 @@ namespace SelraNia.ViewModels
                 switch (value)
                 {
                     case 0:
-                        newbaudrate = 500;
+                        newbaudrate = J1939.BaudRate500K;
                         break;
 
                     case 2:
-                        newbaudrate = 125;
+                        newbaudrate = J1939.BaudRate125K;
                         break;
 
                     // Any index other than 0 or 2 falls back to 250 kbps.
                     default:
-                        newbaudrate = 250;
+                        newbaudrate = J1939.BaudRate250K;
                         break;
 
                 }
@@ -228,7 +228,7 @@ namespace SelraNia.ViewModels
         /// Accepted range is 1000 to 60000 ms inclusive. The message fills in the display name and
         /// both bounds.
         /// </summary>
-        [Range(1000, 60000, ErrorMessage = _errorOfflineDetectionTimeout)]
+        [Range(Resources.Constants.J1939_MinOfflineTimeout, Resources.Constants.J1939_MaxOfflineTimeout, ErrorMessage = _errorOfflineDetectionTimeout)]
         [Display(Name = "Offline Detection Timeout")]
         [ValidateOnPropertyChanged]
         public int OfflineTimeoutMs
@@ -337,9 +337,9 @@ namespace SelraNia.ViewModels
             {
                 switch (J1939Config.Inputs.RegisterSize)
                 {
-                    case 8:
+                    case J1939IOPoints.Register8bit:
                         return 0;
-                    case 32:
+                    case J1939IOPoints.Register32bit:
                         return 2;
                     default:
                         return 1;
@@ -348,18 +348,18 @@ namespace SelraNia.ViewModels
             set
             {
                 int size = J1939Config.Inputs.RegisterSize;
-                int regSize = 16;
+                int regSize = J1939IOPoints.Register16bit;
 
                 switch (value)
                 {
                     case 0:
-                        regSize = 8;
+                        regSize = J1939IOPoints.Register8bit;
                         break;
                     case 2:
-                        regSize = 32;
+                        regSize = J1939IOPoints.Register32bit;
                         break;
                     default:
-                        regSize = 16;
+                        regSize = J1939IOPoints.Register16bit;
                         break;
                 }
 
@@ -411,9 +411,9 @@ namespace SelraNia.ViewModels
             {
                 switch (J1939Config.Outputs.RegisterSize)
                 {
-                    case 8:
+                    case J1939IOPoints.Register8bit:
                         return 0;
-                    case 32:
+                    case J1939IOPoints.Register32bit:
                         return 2;
                     default:
                         return 1;
@@ -422,18 +422,18 @@ namespace SelraNia.ViewModels
             set
             {
                 int size = J1939Config.Outputs.RegisterSize;
-                int regSize = 16;
+                int regSize = J1939IOPoints.Register16bit;
 
                 switch (value)
                 {
                     case 0:
-                        regSize = 8;
+                        regSize = J1939IOPoints.Register8bit;
                         break;
                     case 2:
-                        regSize = 32;
+                        regSize = J1939IOPoints.Register32bit;
                         break;
                     default:
-                        regSize = 16;
+                        regSize = J1939IOPoints.Register16bit;
                         break;
                 }
 
@@ -841,7 +841,7 @@ namespace SelraNia.ViewModels
                 case J1939IOPoint.J1939IO_Type.InputDM1:
                     pointCollection = Inputs;
                     // A DM1 point starts with fixed values: PGN 65226 and a 48-bit length.
-                    newPoint = new J1939IOPoint() { IoType = J1939IOPoint.J1939IO_Type.InputDM1, Pgn = 65226, PgnAcronym = "DM1 Table", BitLength = 48, TargetAddress = 0 };
+                    newPoint = new J1939IOPoint() { IoType = J1939IOPoint.J1939IO_Type.InputDM1, Pgn = Resources.Constants.Pgn_DM1, PgnAcronym = "DM1 Table", BitLength = 48, TargetAddress = 0 };
                     J1939ConfigAddEditDMxView _addDM1View = new J1939ConfigAddEditDMxView(this.IsOverlappedOrOutOfBounds, newPoint) 
                     { 
                         Title = "Add J1939 Active DTC Table", CurrentVM = this, AvailableRegisters = pointCollection.FreeRegisters() 
@@ -853,7 +853,7 @@ namespace SelraNia.ViewModels
                 case J1939IOPoint.J1939IO_Type.InputDM2:
                     pointCollection = Inputs;
                     // A DM2 point starts with fixed values: PGN 65227 and a 48-bit length.
-                    newPoint = new J1939IOPoint() { IoType = J1939IOPoint.J1939IO_Type.InputDM2, Pgn = 65227, PgnAcronym = "DM2 Table", BitLength = 48, TargetAddress = 0 };
+                    newPoint = new J1939IOPoint() { IoType = J1939IOPoint.J1939IO_Type.InputDM2, Pgn = Resources.Constants.Pgn_DM2, PgnAcronym = "DM2 Table", BitLength = 48, TargetAddress = 0 };
                     J1939ConfigAddEditDMxView _addDM2View = new J1939ConfigAddEditDMxView(this.IsOverlappedOrOutOfBounds, newPoint) 
                     { 
                         Title = "Add J1939 Previously Active DTC Table", CurrentVM = this, AvailableRegisters = pointCollection.FreeRegisters() 
