@@ -27,7 +27,7 @@ namespace SelraNia.ViewModels
 
         private const string _errorOfflineDetectionTimeout = "{0} must be between {1} and {2} milliseconds.";
 
-        private ServerType _registerType;
+        private ServerType _serverInterfaceType;
 
         private readonly RelayCommand _inputSelectionChangedCommand;
         private readonly RelayCommand _inputAddCommand;
@@ -100,10 +100,10 @@ namespace SelraNia.ViewModels
 
         public ServerType ServerInterfaceType
         {
-            get { return _registerType; }
+            get { return _serverInterfaceType; }
             set
             {
-                Set(ref _registerType, value, (oldVal, newVal) =>
+                Set(ref _serverInterfaceType, value, (oldVal, newVal) =>
                 {
                     // These defaults are applied only when the selected interface type changes.
                     // EtherNetIP and Profinet leave the register sizes as they are.
@@ -143,7 +143,7 @@ namespace SelraNia.ViewModels
         {
             get
             {
-                if (_registerType != ServerType.ModbusTCP)
+                if (_serverInterfaceType != ServerType.ModbusTCP)
                     return false;
                 return true;
             }
@@ -197,26 +197,26 @@ namespace SelraNia.ViewModels
             {
                 // Set compares against a local copy of the model value, so the model and IsChanged
                 // are updated only when the new rate differs. Example: index 2 gives 125 kbps.
-                int currentBaudate = J1939Config.BaudRate;
+                int currentBaudRate = J1939Config.BaudRate;
 
-                int newbaudrate;
+                int newBaudRate;
                 switch (value)
                 {
                     case 0:
-                        newbaudrate = J1939.BaudRate500K;
+                        newBaudRate = J1939.BaudRate500K;
                         break;
 
                     case 2:
-                        newbaudrate = J1939.BaudRate125K;
+                        newBaudRate = J1939.BaudRate125K;
                         break;
 
                     // Any index other than 0 or 2 falls back to 250 kbps.
                     default:
-                        newbaudrate = J1939.BaudRate250K;
+                        newBaudRate = J1939.BaudRate250K;
                         break;
 
                 }
-                Set(ref currentBaudate, newbaudrate, (oldVal, newVal) =>
+                Set(ref currentBaudRate, newBaudRate, (oldVal, newVal) =>
                 {
                     J1939Config.BaudRate = newVal;
                     IsChanged = true;
@@ -547,14 +547,14 @@ namespace SelraNia.ViewModels
         {
             // The dialog edits a copy, so a cancelled dialog leaves the configured address list
             // unchanged.
-            List<int> tempMsgList = new List<int>(Addresses);
-            J1939EditAddressesView editDeviceNameView = new J1939EditAddressesView(ref tempMsgList, _maxNetworkAddresses);
-            editDeviceNameView.Owner = owner;
-            bool? dialogResult = editDeviceNameView.ShowDialog();
+            List<int> tempAddresses = new List<int>(Addresses);
+            J1939EditAddressesView editAddressesView = new J1939EditAddressesView(ref tempAddresses, _maxNetworkAddresses);
+            editAddressesView.Owner = owner;
+            bool? dialogResult = editAddressesView.ShowDialog();
             if (dialogResult.HasValue && dialogResult == true)
             {
                 // Update the IsChanged flag.
-                Addresses = tempMsgList;
+                Addresses = tempAddresses;
             }
         }
 
