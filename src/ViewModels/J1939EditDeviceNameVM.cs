@@ -49,7 +49,7 @@ namespace SelraNia.ViewModels
     public bool ArbitraryAddressCapable
     {
         get { return GetField(DeviceName, maskArbitraryAddressCapable) == 1 ? true : false; }
-        set { Set(() => DeviceName, SetField(DeviceName, maskArbitraryAddressCapable, (value == true ? (uint)1u : 0u))); }
+        set { Set(() => DeviceName, SetField(DeviceName, maskArbitraryAddressCapable, (value == true ? 1u : 0u))); }
     }
 
     /// <summary>
