@@ -131,8 +131,8 @@ namespace SelraNia.ViewModels
     {
         // The shift is the position of the lowest set bit in the mask. The result fits in a uint
         // because every mask above spans no more than 21 bits.
-        int ucShift = CalculateShift(mask);
-        return (uint)((value & mask) >> ucShift);
+        int shift = CalculateShift(mask);
+        return (uint)((value & mask) >> shift);
     }
 
     /// <summary>
@@ -143,16 +143,16 @@ namespace SelraNia.ViewModels
     /// <param name="fieldValue">the value to be set</param>
     public ulong SetField(ulong oldValue, ulong mask, uint fieldValue)
     {
-        int ucShift = CalculateShift(mask);
+        int shift = CalculateShift(mask);
         // This is the largest value the field can hold. For maskFunctionInstance, the shift is 35,
         // so 0xF800000000 >> 35 = 31.
-        ulong maskedMaximumValue = (mask >> ucShift);
+        ulong maskedMaximumValue = (mask >> shift);
         // Too-large values are clamped to the field maximum instead of wrapping into other fields,
         // so 40 becomes 31 for FunctionInstance.
         ulong maskedValue = (fieldValue > maskedMaximumValue) ? maskedMaximumValue : fieldValue;
         // Only the masked bits are cleared and replaced. All other fields of oldValue stay
         // unchanged.
-        return (oldValue & ~mask) | (((maskedValue << ucShift) & mask));
+        return (oldValue & ~mask) | (((maskedValue << shift) & mask));
     }
 
     /// <summary>
