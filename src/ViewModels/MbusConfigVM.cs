@@ -69,7 +69,7 @@ namespace SelraNia.ViewModels
         /// Property for the MbusConfigVM.ModbusAddress property
         /// </summary>
         [Display(Name = "Network Address")]
-        [Range(1, 247, ErrorMessage = _errorModbusAddress)]
+        [Range(Resources.Constants.Modbus_MinNetworkAddress, Resources.Constants.Modbus_MaxNetworkAddress, ErrorMessage = _errorModbusAddress)]
         [Required(ErrorMessage = "{0} required.")]
         [ValidateOnPropertyChanged]
         public byte ModbusAddress
@@ -99,13 +99,13 @@ namespace SelraNia.ViewModels
             {
                 switch(ModbusConfig.BaudRate)
                 {
-                    case 6: return 0;
-                    case 5: return 1;
-                    case 4: return 2;
-                    // 3 is 9600 baud selection
-                    case 2: return 4;
-                    case 1: return 5;
-                    default: return 3; //9600
+                    case Modbus.BaudRate115200: return 0;
+                    case Modbus.BaudRate57600: return 1;
+                    case Modbus.BaudRate38400: return 2;
+                    // 3 is 19200 baud selection
+                    case Modbus.BaudRate9600: return 4;
+                    case Modbus.BaudRate4800: return 5;
+                    default: return 3; //19200
                 }
             }
             set
@@ -116,13 +116,13 @@ namespace SelraNia.ViewModels
                 // code 3, so a stored value is always between 1 and 6.
                 switch(value)
                 {
-                    case 0: newBaudRate = 6; break;
-                    case 1: newBaudRate = 5; break;
-                    case 2: newBaudRate = 4; break;
-                    // 3 is 9600 baud selection
-                    case 4: newBaudRate = 2; break;
-                    case 5: newBaudRate = 1; break;
-                    default: newBaudRate = 3; break; //9600
+                    case 0: newBaudRate = Modbus.BaudRate115200; break;
+                    case 1: newBaudRate = Modbus.BaudRate57600; break;
+                    case 2: newBaudRate = Modbus.BaudRate38400; break;
+                    // 3 is 19200 baud selection
+                    case 4: newBaudRate = Modbus.BaudRate9600; break;
+                    case 5: newBaudRate = Modbus.BaudRate4800; break;
+                    default: newBaudRate = Modbus.BaudRate19200; break; //19200
                 }
                 Set(ref baudRate,
                     newBaudRate,
@@ -145,8 +145,8 @@ namespace SelraNia.ViewModels
                 // selection within its three entries.
                 switch(ModbusConfig.Parity)
                 {
-                    case 1: return 1;
-                    case 2: return 2;
+                    case Modbus.ParityOdd: return 1;
+                    case Modbus.ParityEven: return 2;
                     default: return 0;
                 }
             }
@@ -156,9 +156,9 @@ namespace SelraNia.ViewModels
                 byte newParity;
                 switch(value)
                 {
-                    case 1: newParity = 1; break;
-                    case 2: newParity = 2; break;
-                    default: newParity = 0; break;
+                    case 1: newParity = Modbus.ParityOdd; break;
+                    case 2: newParity = Modbus.ParityEven; break;
+                    default: newParity = Modbus.ParityNone; break;
                 }
                 Set(ref parity,
                     newParity,
@@ -181,7 +181,7 @@ namespace SelraNia.ViewModels
                 // bit.
                 switch(ModbusConfig.StopBits)
                 {
-                    case 2:  return 1;
+                    case Modbus.StopBitsTwo:  return 1;
                     default: return 0;
                 }
             }
@@ -191,7 +191,7 @@ namespace SelraNia.ViewModels
                 // Only 1 or 2 is ever written to the model. Index 1 selects 2 stop bits, and any
                 // other index selects 1.
                 Set(ref stopBits,
-                    (byte)(value == 1 ? 2 : 1),
+                    value == 1 ? Modbus.StopBitsTwo : Modbus.StopBitsOne,
                     (oldVal, newVal) =>
                     {
                         ModbusConfig.StopBits = newVal;
@@ -222,7 +222,7 @@ namespace SelraNia.ViewModels
         /// <summary>
         /// Property for the MbusConfigVM.Timeout property
         /// </summary>
-        [Range(1, UInt16.MaxValue, ErrorMessage = _errorTimeout)]
+        [Range(Resources.Constants.Modbus_MinTimeout, Resources.Constants.Modbus_MaxTimeout, ErrorMessage = _errorTimeout)]
         [Required(ErrorMessage = "{0} required.")]
         [ValidateOnPropertyChanged]
         public UInt16 Timeout
@@ -245,7 +245,7 @@ namespace SelraNia.ViewModels
         /// Property for the MbusConfigVM.InputPointsSize property
         /// </summary>
         [Display(Name = "Input Register count")]
-        [Range(0, 2048, ErrorMessage = _errorInputRegisters)]
+        [Range(Resources.Constants.MinInputTable_Modbus, Resources.Constants.MaxInputTable_Modbus, ErrorMessage = _errorInputRegisters)]
         [Required(ErrorMessage = "{0} required.")]
         [ValidateOnPropertyChanged]
         public UInt16 InputPointsSize
@@ -268,7 +268,7 @@ namespace SelraNia.ViewModels
         /// Property for the MbusConfigVM.OutputPointsSize property
         /// </summary>
         [Display(Name = "Holding Register count")]
-        [Range(0, 2048, ErrorMessage = _errorOutputRegisters)]
+        [Range(Resources.Constants.MinOutputTable_Modbus, Resources.Constants.MaxOutputTable_Modbus, ErrorMessage = _errorOutputRegisters)]
         [Required(ErrorMessage = "{0} required.")]
         [ValidateOnPropertyChanged]
         public UInt16 OutputPointsSize
