@@ -105,69 +105,69 @@ namespace SelraNia.ViewModels
                 {
                     // The cast relies on the action being called with the operation from the same
                     // tuple. An operation of a different type would throw InvalidCastException.
-                    OpGetRunIdleState i = (OpGetRunIdleState)operation;
-                    this.RunIdleState = i.RunIdleState;
+                    OpGetRunIdleState op = (OpGetRunIdleState)operation;
+                    this.RunIdleState = op.RunIdleState;
                 })));
 
             _updateStatusOps.Add(new Tuple<OperationBase, Action<OperationBase>>(new OpReadFirmwareRevisions(),
                 new Action<OperationBase>((operation) =>
                 {
-                    OpReadFirmwareRevisions i = (OpReadFirmwareRevisions)operation;
-                    this.BootRevision = i.BootloaderRevision;
-                    this.ExecRevision = i.ExecRevision;
+                    OpReadFirmwareRevisions op = (OpReadFirmwareRevisions)operation;
+                    this.BootRevision = op.BootloaderRevision;
+                    this.ExecRevision = op.ExecRevision;
                 })));
 
             _updateStatusOps.Add(new Tuple<OperationBase, Action<OperationBase>>(new OpGetMajorFault(),
                 new Action<OperationBase>((operation) =>
                 {
-                    OpGetMajorFault i = (OpGetMajorFault)operation;
-                    this.BridgeWayFaultCode = i.MajorFault;
+                    OpGetMajorFault op = (OpGetMajorFault)operation;
+                    this.BridgeWayFaultCode = op.MajorFault;
                 })));
 
             _updateStatusOps.Add(new Tuple<OperationBase, Action<OperationBase>>(new OpReadServerStatus(),
                 new Action<OperationBase>((operation) =>
                 {
-                    OpReadServerStatus i = (OpReadServerStatus)operation;
+                    OpReadServerStatus op = (OpReadServerStatus)operation;
                     // The raw status is cast straight to the enum. An unknown value stays as an
                     // unnamed enum number and does not throw.
-                    this.ServerStatus = (Constants.ServerStatusEnum)i.ServerStatus;
+                    this.ServerStatus = (Constants.ServerStatusEnum)op.ServerStatus;
                 })));
 
             _updateStatusOps.Add(new Tuple<OperationBase, Action<OperationBase>>(new OpReadServerErrorCode(),
                 new Action<OperationBase>((operation) =>
                 {
-                    OpReadServerErrorCode i = (OpReadServerErrorCode)operation;
-                    this.ModbusFaultCode = i.ServerErrorCode;
+                    OpReadServerErrorCode op = (OpReadServerErrorCode)operation;
+                    this.ModbusFaultCode = op.ServerErrorCode;
                 })));
 
             _updateStatusOps.Add(new Tuple<OperationBase, Action<OperationBase>>(new OpReadClientStatus(),
                 new Action<OperationBase>((operation) =>
                 {
-                    OpReadClientStatus i = (OpReadClientStatus)operation;
-                    this.ClientStatus = (Constants.ClientStatusEnum)i.ClientStatus;
+                    OpReadClientStatus op = (OpReadClientStatus)operation;
+                    this.ClientStatus = (Constants.ClientStatusEnum)op.ClientStatus;
                 })));
 
             _updateStatusOps.Add(new Tuple<OperationBase, Action<OperationBase>>(new OpReadClientErrorCode(),
                 new Action<OperationBase>((operation) =>
                 {
-                    OpReadClientErrorCode i = (OpReadClientErrorCode)operation;
-                    this.J1939FaultCode = i.ClientErrorCode;
+                    OpReadClientErrorCode op = (OpReadClientErrorCode)operation;
+                    this.J1939FaultCode = op.ClientErrorCode;
                 })));
 
             _updateStatusOps.Add(new Tuple<OperationBase, Action<OperationBase>>(new OpReadServerStatusInfoStructModbus(),
                 new Action<OperationBase>((operation) =>
                 {
-                    OpReadServerStatusInfoStructModbus i = (OpReadServerStatusInfoStructModbus)operation;
+                    OpReadServerStatusInfoStructModbus op = (OpReadServerStatusInfoStructModbus)operation;
                     // update the properties of the Modbus status info structure:
-                    i.ModbusStatusInfo.CopyTo(_modbusStatusInfo);
+                    op.ModbusStatusInfo.CopyTo(_modbusStatusInfo);
                 })));
 
             _updateStatusOps.Add(new Tuple<OperationBase, Action<OperationBase>>(new OpReadClientStatusInfoStructJ1939(),
                 new Action<OperationBase>((operation) =>
                 {
-                    OpReadClientStatusInfoStructJ1939 i = (OpReadClientStatusInfoStructJ1939)operation;
+                    OpReadClientStatusInfoStructJ1939 op = (OpReadClientStatusInfoStructJ1939)operation;
                     // update the properties of the J1939 status info structure:
-                    i.J1939StatusInfo.CopyTo(_j1939StatusInfo);
+                    op.J1939StatusInfo.CopyTo(_j1939StatusInfo);
                 })));
         }
 
