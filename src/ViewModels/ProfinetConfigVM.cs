@@ -104,9 +104,9 @@ namespace SelraNia.ViewModels
         {
             get
             {
-                if (ProfinetConfig.Speed == 10)
+                if (ProfinetConfig.Speed == Profinet.SpeedTenMbps)
                     return 2;
-                else if (ProfinetConfig.Speed == 100)
+                else if (ProfinetConfig.Speed == Profinet.SpeedHundredMbps)
                     return 1;
 
                 return 0;
@@ -115,11 +115,11 @@ namespace SelraNia.ViewModels
             {
                 var tmpVal = ProfinetConfig.Speed;
                 // Index 0, and any index other than 1 or 2, stores a speed of 0.
-                byte setVal = 0;
+                byte setVal = Profinet.SpeedAuto;
                 if (value == 1)
-                    setVal = 100;
+                    setVal = Profinet.SpeedHundredMbps;
                 else if (value == 2)
-                    setVal = 10;
+                    setVal = Profinet.SpeedTenMbps;
 
                 Set(ref tmpVal, setVal,
                     (oldVal, newVal) =>
@@ -141,9 +141,9 @@ namespace SelraNia.ViewModels
             {
                 switch (ProfinetConfig.Duplex)
                 {
-                    case 15:
+                    case Profinet.DuplexHalf:
                         return 2;
-                    case 255:
+                    case Profinet.DuplexFull:
                         return 1;
                     default:
                         return 0;
@@ -154,14 +154,14 @@ namespace SelraNia.ViewModels
                 var tmpVal = ProfinetConfig.Duplex;
                 // Index 0, and any unrecognised index, stores a duplex of 0, so 15 and 255 are the
                 // only other values written.
-                byte setVal = 0;
+                byte setVal = Profinet.DuplexAuto;
                 switch (value)
                 {
                     case 1:
-                        setVal = 255;
+                        setVal = Profinet.DuplexFull;
                         break;
                     case 2:
-                        setVal = 15;
+                        setVal = Profinet.DuplexHalf;
                         break;
                     default:
                         break;
@@ -300,19 +300,19 @@ namespace SelraNia.ViewModels
                 {
                     // The lower check can never fail on an unsigned value, so only sizes above 512
                     // report an error.
-                    if (InputPointsSize < 0 || InputPointsSize > 512)
+                    if (InputPointsSize < Resources.Constants.MinInputTable_Profinet || InputPointsSize > Resources.Constants.MaxInputTable_Profinet)
                     {
                         error.Append(string.Format("Input Connection Size must be between {0} and {1}.{2}",
-                            (UInt16)0, (UInt16)512, delimeter));
+                            Resources.Constants.MinInputTable_Profinet, Resources.Constants.MaxInputTable_Profinet, delimeter));
                     }
                 }
 
                 if (all || propertyName == "OutputPointsSize")
                 {
-                    if (OutputPointsSize < 0 || OutputPointsSize > 512)
+                    if (OutputPointsSize < Resources.Constants.MinOutputTable_Profinet || OutputPointsSize > Resources.Constants.MaxOutputTable_Profinet)
                     {
                         error.Append(string.Format("Output Connection Size must be between {0} and {1}.{2}",
-                            (UInt16)0, (UInt16)512, delimeter));
+                            Resources.Constants.MinOutputTable_Profinet, Resources.Constants.MaxOutputTable_Profinet, delimeter));
                     }
                 }
 
