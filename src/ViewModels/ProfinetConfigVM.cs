@@ -293,7 +293,7 @@ namespace SelraNia.ViewModels
             get
             {
                 bool all = String.IsNullOrEmpty(propertyName);
-                string delimeter = (all == true) ? Environment.NewLine : string.Empty;
+                string delimiter = (all == true) ? Environment.NewLine : string.Empty;
                 StringBuilder error = new StringBuilder();
 
                 if (all || propertyName == "InputPointsSize")
@@ -303,7 +303,7 @@ namespace SelraNia.ViewModels
                     if (InputPointsSize < Resources.Constants.MinInputTable_Profinet || InputPointsSize > Resources.Constants.MaxInputTable_Profinet)
                     {
                         error.Append(string.Format("Input Connection Size must be between {0} and {1}.{2}",
-                            Resources.Constants.MinInputTable_Profinet, Resources.Constants.MaxInputTable_Profinet, delimeter));
+                            Resources.Constants.MinInputTable_Profinet, Resources.Constants.MaxInputTable_Profinet, delimiter));
                     }
                 }
 
@@ -312,7 +312,7 @@ namespace SelraNia.ViewModels
                     if (OutputPointsSize < Resources.Constants.MinOutputTable_Profinet || OutputPointsSize > Resources.Constants.MaxOutputTable_Profinet)
                     {
                         error.Append(string.Format("Output Connection Size must be between {0} and {1}.{2}",
-                            Resources.Constants.MinOutputTable_Profinet, Resources.Constants.MaxOutputTable_Profinet, delimeter));
+                            Resources.Constants.MinOutputTable_Profinet, Resources.Constants.MaxOutputTable_Profinet, delimiter));
                     }
                 }
 

@@ -263,7 +263,7 @@ namespace SelraNia.ViewModels
             get
             {
                 bool all = String.IsNullOrEmpty(propertyName);
-                string delimeter = (all == true) ? Environment.NewLine : string.Empty;
+                string delimiter = (all == true) ? Environment.NewLine : string.Empty;
                 var error = new StringBuilder();
 
                 if (all || propertyName == "InputPointsSize")
@@ -272,14 +272,14 @@ namespace SelraNia.ViewModels
                     // delimiter and one is added here.
                     string profErrorStr = _profinetConfigVM["InputPointsSize"];
                     if (profErrorStr != null)
-                        error.Append(string.Format("{0}{1}", profErrorStr, delimeter));
+                        error.Append(string.Format("{0}{1}", profErrorStr, delimiter));
                 }
 
                 if (all || propertyName == "OutputPointsSize")
                 {
                     string profErrorStr = _profinetConfigVM["OutputPointsSize"];
                     if (profErrorStr != null)
-                        error.Append(string.Format("{0}{1}", profErrorStr, delimeter));
+                        error.Append(string.Format("{0}{1}", profErrorStr, delimiter));
                 }
 
                 if (error.Length > 0)
