@@ -27,7 +27,7 @@ namespace SelraNia.ViewModels
 
         private const string _errorOfflineDetectionTimeout = "{0} must be between {1} and {2} milliseconds.";
 
-        private ServerType _registerType;
+        private ServerType _serverInterfaceType;
 
         private readonly RelayCommand _inputSelectionChangedCommand;
         private readonly RelayCommand _inputAddCommand;
@@ -53,7 +53,7 @@ namespace SelraNia.ViewModels
         {
             J1939Config = j1939;
             // Limits the number of network addresses the address dialog accepts.
-            _maxNetworkAddresses = 10;
+            _maxNetworkAddresses = Resources.Constants.J1939_MaxNetworkAddresses;
             _inputsView.CurrentVM = this;
             _outputsView.CurrentVM = this;
 
@@ -100,10 +100,10 @@ namespace SelraNia.ViewModels
 
         public ServerType ServerInterfaceType
         {
-            get { return _registerType; }
+            get { return _serverInterfaceType; }
             set
             {
-                Set(ref _registerType, value, (oldVal, newVal) =>
+                Set(ref _serverInterfaceType, value, (oldVal, newVal) =>
                 {
                     // These defaults are applied only when the selected interface type changes.
                     // EtherNetIP and Profinet leave the register sizes as they are.
@@ -143,7 +143,7 @@ namespace SelraNia.ViewModels
         {
             get
             {
-                if (_registerType != ServerType.ModbusTCP)
+                if (_serverInterfaceType != ServerType.ModbusTCP)
                     return false;
                 return true;
             }
@@ -155,10 +155,10 @@ namespace SelraNia.ViewModels
         /// <summary>
         /// This limit applies to the combined total of inputs and outputs.
         /// </summary>
-        public int MaximumPoints { get { return 200; } }
+        public int MaximumPoints { get { return Resources.Constants.J1939_MaxPoints; } }
 
-        public int MaximumInputPgns { get { return 120; } }
-        public int MaximumOutputPgns { get { return 100; } }
+        public int MaximumInputPgns { get { return Resources.Constants.J1939_MaxInputs; } }
+        public int MaximumOutputPgns { get { return Resources.Constants.J1939_MaxOutputs; } }
 
 
         #region General properties
@@ -185,9 +185,9 @@ namespace SelraNia.ViewModels
                 // any other value, including 250, gives 1.
                 switch (J1939Config.BaudRate)
                 {
-                    case 125:
+                    case J1939.BaudRate125K:
                         return 2;
-                    case 500:
+                    case J1939.BaudRate500K:
                         return 0;
                     default:
                         return 1;
@@ -197,26 +197,26 @@ namespace SelraNia.ViewModels
             {
                 // Set compares against a local copy of the model value, so the model and IsChanged
                 // are updated only when the new rate differs. Example: index 2 gives 125 kbps.
-                int currentBaudate = J1939Config.BaudRate;
+                int currentBaudRate = J1939Config.BaudRate;
 
-                int newbaudrate;
+                int newBaudRate;
                 switch (value)
                 {
                     case 0:
-                        newbaudrate = 500;
+                        newBaudRate = J1939.BaudRate500K;
                         break;
 
                     case 2:
-                        newbaudrate = 125;
+                        newBaudRate = J1939.BaudRate125K;
                         break;
 
                     // Any index other than 0 or 2 falls back to 250 kbps.
                     default:
-                        newbaudrate = 250;
+                        newBaudRate = J1939.BaudRate250K;
                         break;
 
                 }
-                Set(ref currentBaudate, newbaudrate, (oldVal, newVal) =>
+                Set(ref currentBaudRate, newBaudRate, (oldVal, newVal) =>
                 {
                     J1939Config.BaudRate = newVal;
                     IsChanged = true;
@@ -228,7 +228,7 @@ namespace SelraNia.ViewModels
         /// Accepted range is 1000 to 60000 ms inclusive. The message fills in the display name and
         /// both bounds.
         /// </summary>
-        [Range(1000, 60000, ErrorMessage = _errorOfflineDetectionTimeout)]
+        [Range(Resources.Constants.J1939_MinOfflineTimeout, Resources.Constants.J1939_MaxOfflineTimeout, ErrorMessage = _errorOfflineDetectionTimeout)]
         [Display(Name = "Offline Detection Timeout")]
         [ValidateOnPropertyChanged]
         public int OfflineTimeoutMs
@@ -337,9 +337,9 @@ namespace SelraNia.ViewModels
             {
                 switch (J1939Config.Inputs.RegisterSize)
                 {
-                    case 8:
+                    case J1939IOPoints.Register8bit:
                         return 0;
-                    case 32:
+                    case J1939IOPoints.Register32bit:
                         return 2;
                     default:
                         return 1;
@@ -348,18 +348,18 @@ namespace SelraNia.ViewModels
             set
             {
                 int size = J1939Config.Inputs.RegisterSize;
-                int regSize = 16;
+                int regSize = J1939IOPoints.Register16bit;
 
                 switch (value)
                 {
                     case 0:
-                        regSize = 8;
+                        regSize = J1939IOPoints.Register8bit;
                         break;
                     case 2:
-                        regSize = 32;
+                        regSize = J1939IOPoints.Register32bit;
                         break;
                     default:
-                        regSize = 16;
+                        regSize = J1939IOPoints.Register16bit;
                         break;
                 }
 
@@ -411,9 +411,9 @@ namespace SelraNia.ViewModels
             {
                 switch (J1939Config.Outputs.RegisterSize)
                 {
-                    case 8:
+                    case J1939IOPoints.Register8bit:
                         return 0;
-                    case 32:
+                    case J1939IOPoints.Register32bit:
                         return 2;
                     default:
                         return 1;
@@ -422,18 +422,18 @@ namespace SelraNia.ViewModels
             set
             {
                 int size = J1939Config.Outputs.RegisterSize;
-                int regSize = 16;
+                int regSize = J1939IOPoints.Register16bit;
 
                 switch (value)
                 {
                     case 0:
-                        regSize = 8;
+                        regSize = J1939IOPoints.Register8bit;
                         break;
                     case 2:
-                        regSize = 32;
+                        regSize = J1939IOPoints.Register32bit;
                         break;
                     default:
-                        regSize = 16;
+                        regSize = J1939IOPoints.Register16bit;
                         break;
                 }
 
@@ -547,14 +547,14 @@ namespace SelraNia.ViewModels
         {
             // The dialog edits a copy, so a cancelled dialog leaves the configured address list
             // unchanged.
-            List<int> tempMsgList = new List<int>(Addresses);
-            J1939EditAddressesView editDeviceNameView = new J1939EditAddressesView(ref tempMsgList, _maxNetworkAddresses);
-            editDeviceNameView.Owner = owner;
-            bool? dialogResult = editDeviceNameView.ShowDialog();
+            List<int> tempAddresses = new List<int>(Addresses);
+            J1939EditAddressesView editAddressesView = new J1939EditAddressesView(ref tempAddresses, _maxNetworkAddresses);
+            editAddressesView.Owner = owner;
+            bool? dialogResult = editAddressesView.ShowDialog();
             if (dialogResult.HasValue && dialogResult == true)
             {
                 // Update the IsChanged flag.
-                Addresses = tempMsgList;
+                Addresses = tempAddresses;
             }
         }
 
@@ -841,7 +841,7 @@ namespace SelraNia.ViewModels
                 case J1939IOPoint.J1939IO_Type.InputDM1:
                     pointCollection = Inputs;
                     // A DM1 point starts with fixed values: PGN 65226 and a 48-bit length.
-                    newPoint = new J1939IOPoint() { IoType = J1939IOPoint.J1939IO_Type.InputDM1, Pgn = 65226, PgnAcronym = "DM1 Table", BitLength = 48, TargetAddress = 0 };
+                    newPoint = new J1939IOPoint() { IoType = J1939IOPoint.J1939IO_Type.InputDM1, Pgn = Resources.Constants.Pgn_DM1, PgnAcronym = "DM1 Table", BitLength = 48, TargetAddress = 0 };
                     J1939ConfigAddEditDMxView _addDM1View = new J1939ConfigAddEditDMxView(this.IsOverlappedOrOutOfBounds, newPoint) 
                     { 
                         Title = "Add J1939 Active DTC Table", CurrentVM = this, AvailableRegisters = pointCollection.FreeRegisters() 
@@ -853,7 +853,7 @@ namespace SelraNia.ViewModels
                 case J1939IOPoint.J1939IO_Type.InputDM2:
                     pointCollection = Inputs;
                     // A DM2 point starts with fixed values: PGN 65227 and a 48-bit length.
-                    newPoint = new J1939IOPoint() { IoType = J1939IOPoint.J1939IO_Type.InputDM2, Pgn = 65227, PgnAcronym = "DM2 Table", BitLength = 48, TargetAddress = 0 };
+                    newPoint = new J1939IOPoint() { IoType = J1939IOPoint.J1939IO_Type.InputDM2, Pgn = Resources.Constants.Pgn_DM2, PgnAcronym = "DM2 Table", BitLength = 48, TargetAddress = 0 };
                     J1939ConfigAddEditDMxView _addDM2View = new J1939ConfigAddEditDMxView(this.IsOverlappedOrOutOfBounds, newPoint) 
                     { 
                         Title = "Add J1939 Previously Active DTC Table", CurrentVM = this, AvailableRegisters = pointCollection.FreeRegisters() 
