@@ -319,7 +319,7 @@ namespace SelraNia.Models
                         {
                             // Only a point at address 255 starts this check. It warns both itself
                             // and every other point that has the same PGN and a specific address.
-                            var sameP = ((object)tPoint != oPoint) && (oPoint.Pgn == tPoint.Pgn) && (oPoint.TargetAddress != 255);
+                            var sameP = (tPoint != oPoint) && (oPoint.Pgn == tPoint.Pgn) && (oPoint.TargetAddress != 255);
 
                             if (sameP)
                             {
